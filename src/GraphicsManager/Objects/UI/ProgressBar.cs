@@ -1,0 +1,89 @@
+using System.Numerics;
+
+using GraphicsManager.Enums;
+using GraphicsManager.Objects.Core;
+
+using OpenTK.Mathematics;
+
+namespace GraphicsManager.Objects;
+
+public partial class ProgressBar<TNumber> : ParentBase where TNumber : INumber<TNumber> {
+    public Color4 ProgressColor {
+        get => this.ProgresRct.BackgroundColor;
+        set => this.ProgresRct.BackgroundColor = value;
+    }
+
+    public bool UpdateOnDraw { get; set; } = false;
+
+    private Rectangle ProgresRct;
+
+    public Shader InnerShader {
+        get => this.ProgresRct.Shader;
+        set => this.ProgresRct.Shader = value;
+    }
+
+    public override Vector2i Size {
+        get => base.Size;
+        set {
+            base.Size = value;
+            if (!UpdateOnDraw) {
+                UpdateProgress();
+            }
+        }
+    }
+
+    public override Vector2i Location {
+        get => base.Location;
+        set {
+            Vector2i r = value - base.Location;
+            ProgresRct.Location -= r;
+            base.Location = value;
+        }
+    }
+
+    public TNumber mpv;
+
+    public TNumber MaxProgressValue {
+        get => mpv;
+        set {
+            mpv = value;
+            if (!UpdateOnDraw) {
+                UpdateProgress();
+            }
+        }
+    }
+
+    public bool DisallowAboveMax { get; set; } = false;
+
+    public TNumber pv;
+
+    public TNumber ProgressValue {
+        get => pv;
+    }
+
+    public Vector2i ProgressGap;
+
+    public Vector4i DrawingGap;
+
+    public override void Draw(int x, int y, int sx, int sy, int sw, int sh) {
+        if (UpdateOnDraw) {
+            UpdateProgress();
+        }
+
+        base.Draw(x, y, sx, sy, sw, sh);
+    }
+
+    public int GetParentLocation(TNumber Value, bool IgnoreStart = false, bool IgnoreEnd = false) {
+        return GetInternalocation(Value, IgnoreStart, IgnoreEnd) + DrawingGap.X;
+    }
+
+    public void UpdateProgress() {
+        int t = GetInternalocation(this.ProgressValue);
+        if (this.ProgresRct.Location.X != DrawingGap.X || this.ProgresRct.Location.Y != DrawingGap.Y) {
+            this.ProgresRct.Location = new Vector2i(DrawingGap.X, DrawingGap.Y);
+            this.ProgresRct.Size = new Vector2i(t, this.Size.Y - DrawingGap.Y - DrawingGap.W);
+        } else {
+            this.ProgresRct.Size = new Vector2i(t, ProgresRct.Size.Y);
+        }
+    }
+}

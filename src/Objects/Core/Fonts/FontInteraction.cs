@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GraphicsManager.Enums;
+using SharpFont;
+
+namespace GraphicsManager.Objects.Core.Fonts
+{
+    /// <summary>
+    /// A Class to interacke with Fonts
+    /// </summary>
+    public class FontInteraction
+    {
+        /// <summary>
+        /// Knows all Internal Family Fonts
+        /// </summary>
+        internal List<Face> _Faces = [];
+        
+        /// <summary>
+        /// The Clone function of this FontInteraction Class
+        /// </summary>
+        /// <returns>the Cloned Class</returns>
+        public FontInteraction Clone() => (FontInteraction)MemberwiseClone();
+
+        /// <summary>
+        /// The Fonts to use for rendering
+        /// </summary>
+        public Font[] CurrentFonts { get; private set; }
+
+        internal List<FontFamily> Families_ { get; } = [];
+
+        /// <summary>
+        /// The Families to use for rendering
+        /// </summary>
+        public IReadOnlyList<FontFamily> Families => Families_.AsReadOnly();
+
+        /// <summary>
+        /// Adds a Font to the system for rendering and update the rendering
+        /// </summary>
+        /// <param name="Family">The Family to add</param>
+        public void AddFamily(FontFamily Family)
+        {
+            Families_.Add(Family);
+            
+            FontSize = FontSize;
+        }
+        
+        /// <summary>
+        /// Loads Font Interaction with a Family and sets the Size to Regular
+        /// </summary>
+        /// <param name="family">the Font to load</param>
+        /// <returns>the Font to use</returns>
+        public static FontInteraction Load(FontFamily family) => new(family) { FontSize = FontSize.Regular };
+
+        private FontInteraction(FontFamily Family) => Families_.Add(Family);
+
+        private uint ph = 12;
+        /// <summary>
+        /// the font height in pixel
+        /// </summary>
+        public uint PixelHeight
+        {
+            get => ph;
+            set
+            {
+                ph = value;
+                ReloadUI?.Invoke();
+            }
+        }
+
+        private uint epx = 0;
+        public uint ExtraLinePixels
+        {
+            get => epx;
+            set
+            {
+                epx = value;
+                ReloadUI?.Invoke();
+            }
+        }
+
+        private bool i;
+        /// <summary>
+        /// if true other fallback fonts will be used
+        /// </summary>
+        public bool Italic
+        {
+            get => i;
+            set
+            {
+                if (i != value)
+                {
+                    CurrentFonts = new Font[Families_.Count];
+                    for (int j = 0; j < Families_.Count; j++)
+                    {
+                        if (value)
+                        {
+                            if (Families_[j].InternalFontsi.TryGetValue(FontSize, out _))
+                            {
+                                i = value;
+                                CurrentFonts[j] = Families_[j].InternalFontsi[fs];
+                                ReloadUI?.Invoke();
+                            }
+                        }
+                        else
+                        {
+                            if (Families_[j].InternalFonts.TryGetValue(FontSize, out _))
+                            {
+                                i = value;
+                                CurrentFonts[j] = Families_[j].InternalFonts[fs];
+                                ReloadUI?.Invoke();
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private FontSize fs;
+        /// <summary>
+        /// The internal fontsize to use
+        /// </summary>
+        public FontSize FontSize
+        {
+            get => fs;
+            set
+            {
+                CurrentFonts = new Font[Families_.Count];
+                for (int j = 0; j < Families_.Count; j++)
+                    CurrentFonts[j] = (Italic ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
+
+                ReloadUI?.Invoke();
+            }
+        }
+
+        /// <see cref="FontFamily.ReloadUI"/>
+        public event Func<Task> ReloadUI;
+        
+        private static Tuple<string, Font> gcl(Dictionary<FontSize, Tuple<string, Font>> thisList, FontSize thisValue, out FontSize fs)
+        {
+            var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
+            fs = closest;
+            return thisList[closest];
+        }
+        
+        private static Tuple<MemoryStream, Font> Sgcl(Dictionary<FontSize, Tuple<MemoryStream, Font>> thisList, FontSize thisValue, out FontSize fs)
+        {
+            var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
+            fs = closest;
+            return thisList[closest];
+        }
+        
+        private static Font Sgcl(Dictionary<FontSize, Font> thisList, FontSize thisValue, out FontSize fs)
+        {
+            var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
+            fs = closest;
+            return thisList[closest];
+        }
+    }
+}

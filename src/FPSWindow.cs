@@ -16,7 +16,7 @@ using OpenTK.Windowing.Common.Input;
 using OpenTK.Windowing.Desktop;
 using OpenTK.Windowing.GraphicsLibraryFramework;
 
-using Rectangle = GraphicsManager.Objects.Rectangle;
+using Rectangle = GraphicsManager.Objects.Core.Rectangle;
 
 using static GraphicsManager.Interfaces.ILabel;
 
@@ -123,6 +123,7 @@ namespace GraphicsManager{
 			}
 			
 			unsafe void OnKeyDownn(KeyboardKeyEventArgs obj){
+				if(focused != null)focused.SendKeyEvent(obj);
 				if(obj.Key != Keys.F11 || WindowBorder == WindowBorder.Fixed)return;
 
 
@@ -162,6 +163,21 @@ namespace GraphicsManager{
 			}
 
 			public FPSWindow():this(new(),new()){}
+
+			public FPSWindow(GameWindowSettings gameWindowSettings, NativeWindowSettings nativeWindowSettings) : base(gameWindowSettings, nativeWindowSettings){
+				TextureManager = TextureManager.GetTextureManager(Context, this);
+				Context.MakeCurrent();
+				Window.LoadShaders(Context);
+				Controls = new();
+				last = WindowState;
+				WindowSizeMatrix = Matrix4.CreateOrthographicOffCenter(0, Size.X, Size.Y, 0, 1, -1);
+				initthread = Thread.CurrentThread.ManagedThreadId;
+				KeyDown += OnKeyDownn;
+				TextInput += OnTextInputEvent;
+				MouseMove += WhenMouseMove;
+				GL.Enable(EnableCap.Blend);
+				GL.Enable(EnableCap.ScissorTest);
+			}
 
 			public virtual void ForceUpdate(bool resize = false){
 				BlockDraw = true;
@@ -307,6 +323,8 @@ namespace GraphicsManager{
 			public int SubFrameCount { get; set; }
 			public int Frame { get; set; }
 			public bool UseSubFrames { get; set; }
+			public bool UseLiveView { get; set; }
+			public ContextMenu ActiveMenu { get; set; }
 
 			protected override void OnResize(ResizeEventArgs e){
 				base.OnResize(e);

@@ -321,6 +321,20 @@ namespace GraphicsManager
         {
             TextureManager = TextureManager.GetTextureManager(Context, this);
             Context.MakeCurrent();
+            LoadShaders(Context);
+            last = WindowState;
+            WindowSizeMatrix = Matrix4.CreateOrthographicOffCenter(0, Size.X, Size.Y, 0, 1, -1);
+            KeyDown += OnKeyDownn;
+            TextInput += OnTextInputEvent;
+            FileDrop += OnFileDrop;
+            GL.Enable(EnableCap.Blend);
+            GL.Enable(EnableCap.ScissorTest);
+
+
+        }
+
+        internal static void LoadShaders(IGLFWGraphicsContext Context)
+        {
             if (!Texture.TextureShader.ContainsKey(Context))
                 Texture.TextureShader.Add(Context, new Shader("RectangleTexture", true, null, true) { CanBlend = true });
             if (!Rectangle.DefaultShader.ContainsKey(Context))
@@ -344,15 +358,6 @@ namespace GraphicsManager
             {
                 LabelBase._characters.Add(Context, new Dictionary<FontInteraction, Dictionary<uint, Character>>());
             }
-            last = WindowState;
-            WindowSizeMatrix = Matrix4.CreateOrthographicOffCenter(0, Size.X, Size.Y, 0, 1, -1);
-            KeyDown += OnKeyDownn;
-            TextInput += OnTextInputEvent;
-            FileDrop += OnFileDrop;
-            GL.Enable(EnableCap.Blend);
-            GL.Enable(EnableCap.ScissorTest);
-
-
         }
 
         public Window() : this(new NativeWindowSettings())
@@ -360,8 +365,18 @@ namespace GraphicsManager
         }
 
         public bool UseSubFrames { get; set; } = false;
+        public bool UseLiveView { get; set; } = false;
+        public ContextMenu ActiveMenu { get; set; }
 
 
+
+        private void OnFileDrop(FileDropEventArgs obj)
+        {
+            if (HoveringControl != null)
+            {
+                HoveringControl.SendFilesEvent(obj.FileNames);
+            }
+        }
 
         private void OnTextInputEvent(TextInputEventArgs obj)
         {

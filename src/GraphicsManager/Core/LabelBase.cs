@@ -220,6 +220,7 @@ public class LabelBase : ILabel
             float mw = 0f;
             float y = 1;
             float cx = 0;
+            float h = 0, h2 = 0, yh = 0;
             for (var i = 0; i < Text.Length; i++)
             {
                 var c = PasswordChar == null ? Text[i] : PasswordChar.Value;
@@ -227,6 +228,7 @@ public class LabelBase : ILabel
                 {
                     y++;
                     cx = 0;
+                    h = h2;
                     b.Append(c);
                     continue;
                 }
@@ -234,6 +236,9 @@ public class LabelBase : ILabel
                 var fc = Window == null
                     ? Texture.GetChar(Font, c)
                     : Texture.GetChar(Font, c, Window.Context);
+                h2 = Math.Max(h2, h + (fc.Size.Y - fc.Bearing.Y) * Scale + Font.PixelHeight * Scale);
+                if (h == 0 && yh < fc.Bearing.Y)
+                    yh = fc.Bearing.Y;
                 if (MaxSize != null && i > 0 && text[i - 1] == ' ')
                 {
                     var t = 0;
@@ -272,6 +277,8 @@ public class LabelBase : ILabel
             text_Calculated = b.ToString();
 
             Size = new Vector2i((int)mw, (int)(y * LineHeight) + (int)(y * Font.ExtraLinePixels));
+            PostiveTrueHeight = (int)yh;
+            TrueHeight = (int)(h2 - (Font.PixelHeight - yh));
 
             if (Loaded && Window != null && Window.CanControleUpdate)
             {
@@ -290,6 +297,10 @@ public class LabelBase : ILabel
             }
         }
     }
+
+    public int TrueHeight { get; protected set; }
+
+    public int PostiveTrueHeight { get; protected set; }
 
     public virtual uint LineHeight
     {

@@ -86,17 +86,14 @@ public class TexturedTextBox : Rectangle
                     var wotf = _label;
                     wotf.Location = TextLocation switch
                     {
-                        TextLocation.TrueCenterLeft => new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight),
-                            Location.Z),
-                        TextLocation.PostiveTureCenterLeft => new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight,
-                            Location.Z),
+                        TextLocation.TrueCenterLeft => new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight)),
+                        TextLocation.PostiveTureCenterLeft => new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
 
-                        TextLocation.PxLeft => new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.Size.Y) / 2,
-                            Location.Z),
-                        _ => new Vector3i(Location.X + Border + 5, Location.Y + Border + 5, Location.Z)
+                        TextLocation.PxLeft => new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _label.Size.Y) / 2),
+                        _ => new Vector2i(Location.X + Border + 5, Location.Y + Border + 5)
                     };
 
                     _watermark.Location = _label.Location;
@@ -111,9 +108,8 @@ public class TexturedTextBox : Rectangle
                 {
                     if (th != _label.TrueHeight)
                     {
-                        _label.Location = new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight),
-                            Location.Z);
+                        _label.Location = new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight));
                         _watermark.Location = _label.Location;
                     }
                 }
@@ -132,17 +128,14 @@ public class TexturedTextBox : Rectangle
                     var ws = _watermark;
                     ws.Location = TextLocation switch
                     {
-                        TextLocation.TrueCenterLeft => new Vector3i(Location.X + Border + 5,
+                        TextLocation.TrueCenterLeft => new Vector2i(Location.X + Border + 5,
                             Location.Y + (Size.Y - _watermark.TrueHeight) / 2 -
-                            (_watermark.Size.Y - _watermark.TrueHeight),
-                            Location.Z),
-                        TextLocation.PostiveTureCenterLeft => new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight,
-                            Location.Z),
-                        TextLocation.PxLeft => new Vector3i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _watermark.Size.Y) / 2,
-                            Location.Z),
-                        _ => new Vector3i(Location.X + Border + 5, Location.Y + Border + 5, Location.Z)
+                            (_watermark.Size.Y - _watermark.TrueHeight)),
+                        TextLocation.PostiveTureCenterLeft => new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
+                        TextLocation.PxLeft => new Vector2i(Location.X + Border + 5,
+                            Location.Y + (Size.Y - _watermark.Size.Y) / 2),
+                        _ => new Vector2i(Location.X + Border + 5, Location.Y + Border + 5)
                     };
                     _label.Location = _label.Location;
                 }
@@ -177,7 +170,7 @@ public class TexturedTextBox : Rectangle
         }
     }
 
-    public override Vector3i Location
+    public override Vector2i Location
     {
         get => base.Location;
         set
@@ -189,16 +182,13 @@ public class TexturedTextBox : Rectangle
                 var ws = _watermark;
                 ws.Location = TextLocation switch
                 {
-                    TextLocation.TrueCenterLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _watermark.TrueHeight) / 2 - (_watermark.Size.Y - _watermark.TrueHeight),
-                        Location.Z),
-                    TextLocation.PostiveTureCenterLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight,
-                        Location.Z),
-                    TextLocation.PxLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _watermark.Size.Y) / 2,
-                        Location.Z),
-                    _ => new Vector3i(value.X + Border + 5, value.Y + Border + 5, Location.Z)
+                    TextLocation.TrueCenterLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _watermark.TrueHeight) / 2 - (_watermark.Size.Y - _watermark.TrueHeight)),
+                    TextLocation.PostiveTureCenterLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
+                    TextLocation.PxLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _watermark.Size.Y) / 2),
+                    _ => new Vector2i(value.X + Border + 5, value.Y + Border + 5)
                 };
 
                 _label.Location = _watermark.Location;
@@ -208,16 +198,13 @@ public class TexturedTextBox : Rectangle
                 var wotf = _label;
                 wotf.Location = TextLocation switch
                 {
-                    TextLocation.TrueCenterLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight),
-                        Location.Z),
-                    TextLocation.PostiveTureCenterLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight,
-                        Location.Z),
-                    TextLocation.PxLeft => new Vector3i(value.X + Border + 5,
-                        value.Y + (Size.Y - _label.Size.Y) / 2,
-                        Location.Z),
-                    _ => new Vector3i(value.X + Border + 5, value.Y + Border + 5, Location.Z)
+                    TextLocation.TrueCenterLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight)),
+                    TextLocation.PostiveTureCenterLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
+                    TextLocation.PxLeft => new Vector2i(value.X + Border + 5,
+                        value.Y + (Size.Y - _label.Size.Y) / 2),
+                    _ => new Vector2i(value.X + Border + 5, value.Y + Border + 5)
                 };
 
 
@@ -276,14 +263,14 @@ public class TexturedTextBox : Rectangle
 
         base.Clean();
     }
-    public override void Draw(int x, int y, int w, int h)
+    public override void Draw(int x, int y, int sx, int sy, int sw, int sh)
     {
         if (!Visible || !Loaded) return;
 
         var xo = x;
         var yo = y;
-        var wo = w;
-        var ho = h;
+        var wo = sx + sw - x;
+        var ho = sy + sh - y;
 
         if (Location.X > wo) return;
 
@@ -300,14 +287,15 @@ public class TexturedTextBox : Rectangle
         if (wo == 0 || ho == 0) return;
 
         GL.Scissor(xo, Window!.Size.Y - yo - ho, wo, ho);
-        base.Draw(xo, yo, wo, ho);
+        base.Draw(x, y, sx, sy, sw, sh);
 
         GL.Scissor(xo, Window!.Size.Y - yo - ho, wo, ho);
 
         if (!string.IsNullOrEmpty(_label.Text))
-            _label.Draw(xo, yo, wo, ho);
+            _label.Draw(x, y, sx, sy, sw, sh);
         else
-            _watermark.Draw(xo, yo, wo, ho);
+            _watermark.Draw(x, y, sx, sy, sw, sh);
+        GL.Scissor(sx, Window.CS.Y - sy - sh, sw, sh);
     }
 
     public override void LoadToParent(IParent parent, IWindow window)

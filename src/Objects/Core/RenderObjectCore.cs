@@ -12,7 +12,7 @@ namespace GraphicsManager.Objects.Core
     /// <summary>
     /// An Element of the Tree Structure of IParent. Only handels Size and Location
     /// </summary>
-    public abstract class RenderObjectCore
+    public abstract class RenderObjectCore : IRenderObject
     {
         /// <summary>
         /// <see langword="true"/> if this Object is loaded
@@ -34,14 +34,14 @@ namespace GraphicsManager.Objects.Core
         /// <summary>
         /// internal for setting IsVisible
         /// </summary>
-        internal virtual void NotifiNotVisible() => IsVisible = false;
+        public virtual void NotifiNotVisible() => IsVisible = false;
 
         protected int bd;
 
         /// <summary>
         /// <see langword="true"/> if this Object or any of its parents wants to ignore draw calls
         /// </summary>
-        public bool BlockDraw => Parent == null ? bd != 0 : Parent.BlockDraw || bd != 0;
+        public bool BlockDraw { get => Parent == null ? bd != 0 : Parent.BlockDraw || bd != 0; set { if (value) AddBlockDraw(); else RemoveBlockDraw(); } }
 
         private readonly object BD_LOCK = new();
 
@@ -53,7 +53,7 @@ namespace GraphicsManager.Objects.Core
         /// <summary>
         /// private info for Draw managent
         /// </summary>
-        public Vector2i Distance { get; internal set; }
+        public Vector2i Distance { get; set; }
 
         /// <summary>
         /// AnchorType for better auto design
@@ -64,6 +64,8 @@ namespace GraphicsManager.Objects.Core
         /// <see langword="true"/> if you want to IgnoreHover with the control
         /// </summary>
         public bool IgnoreHover { get; set; }
+
+        public bool AllowHoverFromBehind { get; set; }
 
         private bool iv;
         /// <summary>
@@ -78,7 +80,7 @@ namespace GraphicsManager.Objects.Core
         /// <summary>
         /// <see langword="true"/> if the Mouse is inside the AnchoredRenderObject (will be <see langword="false"/> if mouse is inside Parent but not this Object)
         /// </summary>
-        public bool MouseInside { get => mi; internal set { if (mi == value)return; if (Window == null)return; mi = value; if (value) { MouseEnter?.Invoke(this); return; } MouseLeave?.Invoke(this); } }
+        public bool MouseInside { get => mi; set { if (mi == value)return; if (Window == null)return; mi = value; if (value) { MouseEnter?.Invoke(this); return; } MouseLeave?.Invoke(this); } }
 
         /// <summary>
         /// the Parent of the AnchoredRenderObject
@@ -194,6 +196,8 @@ namespace GraphicsManager.Objects.Core
         /// <param name="TrigerParentSizeEvent">if true running <see cref="IParent.ReportSizeUpdate(RenderObjectCore)"/> on <see cref="Parent"/></param>
         /// <param name="TryDraw">tries to draw the Control again</param>
         /// <param name="UpdateDistance">makes shure the <see cref="IWindow.WindowResized"/> works</param>
+        public virtual void SetSize(int w, int h) => SetSize(w, h, true);
+
         public virtual void SetSize(int w, int h, bool UpdateOpenGLCords = true, bool TrigerSizeEvent = true, bool TrigerParentSizeEvent = true, bool TryDraw = true, bool UpdateDistance = false)
         {
             size_.X = w;
@@ -213,6 +217,8 @@ namespace GraphicsManager.Objects.Core
         /// <inheritdoc cref="DrawSelf"/>
         public abstract void DrawSelf();
 
+        public abstract void Draw(int x, int y, int sx, int sy, int sw, int sh);
+
         /// <inheritdoc cref="TryDraw"/>
         public abstract void TryDraw();
 
@@ -226,26 +232,26 @@ namespace GraphicsManager.Objects.Core
 
         public virtual void TrigerClick() => Clicked?.Invoke(this);
 
-        internal abstract void LoadToParent(IParent Parent, IWindow Window);
+        public abstract void LoadToParent(IParent Parent, IWindow Window);
 
         /// <inheritdoc cref="SendFilesEvent(String[])"/>
-        internal void SendFilesEvent(string[] Files) => FilesDroped?.Invoke(this, Files);
+        public void SendFilesEvent(string[] Files) => FilesDroped?.Invoke(this, Files);
 
         public virtual void SendClipEvent(string ClipString) { }
         public virtual void SendKeyEvent(KeyboardKeyEventArgs KeyArgs)  { }
 
         /// <inheritdoc cref="Clean"/>
-        internal abstract void Clean();
+        public abstract void Clean();
 
         public virtual MouseCursor HoverMouse { get; set; } = MouseCursor.Default;
 
         public List<SubHitBox> SubHitBoxes { get; } = [];
 
-        public event Func<RenderObjectCore, Task> Clicked;
-        public event Func<RenderObjectCore, string[], Task> FilesDroped;
-        public event Func<RenderObjectCore, Task> MouseEnter;
-        public event Func<RenderObjectCore, Task> MouseLeave;
-        public event Func<RenderObjectCore, Task> SizeChanged;
-        public event Func<RenderObjectCore, Task> WindowLoaded;
+        public event Func<IRenderObject, Task> Clicked;
+        public event Func<IRenderObject, string[], Task> FilesDroped;
+        public event Func<IRenderObject, Task> MouseEnter;
+        public event Func<IRenderObject, Task> MouseLeave;
+        public event Func<IRenderObject, Task> SizeChanged;
+        public event Func<IRenderObject, Task> WindowLoaded;
     }
 }

@@ -20,7 +20,7 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle()
         {
-            Location = new Vector3i((int)gap, (int)gap, 0),
+            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             Anchor = Enums.ObjectAnchor.All
@@ -32,7 +32,7 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle(Progress)
         {
-            Location = new Vector3i((int)gap, (int)gap, 0),
+            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             TextureDisplay = Enums.TextureDisplay.ProgressHorizontalCenter,
@@ -46,7 +46,7 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle(Background)
         {
-            Location = new Vector3i((int)gap, (int)gap, 0),
+            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             TextureDisplay = Enums.TextureDisplay.ProgressHorizontalCenter,
@@ -75,7 +75,7 @@ public class ProgressBar : ParentBase
         }
     }
 
-    public override Vector3i Location
+    public override Vector2i Location
     {
         get => base.Location;
         set
@@ -133,14 +133,14 @@ public class ProgressBar : ParentBase
         }
     }
 
-    public override void Draw(int x, int y, int w, int h)
+    public override void Draw(int x, int y, int sx, int sy, int sw, int sh)
     {
         if (UpdateOnDraw)
         {
             UpdateProgress();
         }
 
-        base.Draw(x, y, w, h);
+        base.Draw(x, y, sx, sy, sw, sh);
     }
 
     public void UpdateProgress()
@@ -149,7 +149,7 @@ public class ProgressBar : ParentBase
         var SizeX = (long)Size.X - gap - gap;
         if (ProgresRct.Location.X != gap)
         {
-            ProgresRct.Location = new Vector3i((int)gap, (int)gap, 0);
+            ProgresRct.Location = new Vector2i((int)gap, (int)gap);
             ProgresRct.Size = new Vector2i((int)(SizeX * per), (int)((long)Size.Y - gap - gap));
         }
         else

@@ -10,7 +10,6 @@ using OpenTK.Windowing.Common;
 using OpenTK.Windowing.Common.Input;
 using OpenTK.Windowing.Desktop;
 using OpenTK.Windowing.GraphicsLibraryFramework;
-using SpaceWizards.SharpFont;
 
 namespace GraphicsManager.Objects;
 
@@ -167,7 +166,7 @@ public class RainbowLabel : ILabel
                     Character chara = Texture.GetChar(Font, ch);
                     var w_ = chara.Size.X * Scale;
                     var x_ = lx + chara.Bearing.X * Scale;
-                    var h_ = ((chara.Size.Y - chara.Bearing.Y) * Scale + Font.PixelHeight * Scale);
+                    double h_ = ((chara.Size.Y - chara.Bearing.Y) * Scale + Font.PixelHeight * Scale);
 
                     h_ += h;
                     lx += (chara.Advance >> 6) * Scale;
@@ -212,14 +211,18 @@ public class RainbowLabel : ILabel
     public int TrueHeight;
     public int PostiveTrueHeight;
 
-    private Vector3i loc_;
+    private Vector2i loc_;
 
-    public Vector3i Location
+    public Vector2i Location
     {
         get => loc_;
-        set
+        set => SetLocation(value.X, value.Y);
+    }
+
+    public void SetLocation(int x, int y)
+    {
         {
-            loc_ = value;
+            loc_ = new Vector2i(x, y);
             if (this.Window == null || Parent == null)
             {
                 return;
@@ -244,6 +247,27 @@ public class RainbowLabel : ILabel
         set => _size = value;
     }
 
+    public void SetSize(int w, int h)
+    {
+        _size = new Vector2i(w, h);
+    }
+
+    public List<SubHitBox> SubHitBoxes { get; } = new List<SubHitBox>();
+
+    public bool IsVisible { get; private set; }
+
+    public void NotifiNotVisible()
+    {
+        IsVisible = false;
+    }
+
+    public event Func<IRenderObject, string[], Task> FilesDroped;
+
+    public void SendFilesEvent(string[] Files)
+    {
+        this.FilesDroped?.Invoke(this, Files);
+    }
+
     /// <inheritdoc />
     public void Clean()
     {
@@ -261,7 +285,7 @@ public class RainbowLabel : ILabel
     public Vector2i ScissorLocation { get; private set; }
     public event Func<IRenderObject, Task> SizeChanged;
 
-    public void Draw(int x, int y, int ww, int hh)
+    public void Draw(int ox, int oy, int sx, int sy, int sw, int sh)
     {
         if (this.Visible)
         {
@@ -305,6 +329,8 @@ public class RainbowLabel : ILabel
                 9 => TextureUnit.Texture9,
             };
             GL.ActiveTexture(u);
+            GL.Uniform2(Shader.GetUniformLocation("scale"), 1f, 1f);
+            GL.Uniform2(Shader.GetUniformLocation("offset"), 0f, 0f);
             float yy = 0;
             for (int i = 0; i < Text.Length; i++)
             {

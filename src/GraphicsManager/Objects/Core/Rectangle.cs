@@ -4,6 +4,7 @@ using OpenTK.Graphics.OpenGL4;
 using OpenTK.Mathematics;
 using OpenTK.Windowing.Common;
 using OpenTK.Windowing.Desktop;
+using OpenTK.Windowing.GraphicsLibraryFramework;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.Metrics;
@@ -101,18 +102,18 @@ namespace GraphicsManager.Objects.Core
         {
             TryDraw(0);
         }
-        public virtual void Draw(int x, int y, int sx, int sy, int sw, int sh)
+        public override void Draw(int x, int y, int sx, int sy, int sw, int sh)
         {
             DrawSelf();
         }
-        internal override void Clean()
+        public override void Clean()
         {
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
             GL.DeleteBuffer(BufferObject);
             GL.DeleteBuffer(ElementBufferObject);
             GL.DeleteVertexArray(ArrayObject);
         }
-        internal override void LoadToParent(IParent Parent, IWindow Window)
+        public override void LoadToParent(IParent Parent, IWindow Window)
         {
             if (Loaded)
             {
@@ -120,6 +121,7 @@ namespace GraphicsManager.Objects.Core
             }
             this.Parent = Parent;
             this.Window = Window;    
+            Window.MouseDown += WindowOnMouseDown;
             if (this.Shader == null)
             {
                 if (!Textures.Any())
@@ -160,7 +162,26 @@ namespace GraphicsManager.Objects.Core
                 this.Window = w;
                 Parent = p;
             }
-            p.Controls.Add(this, true,true);
+            p.Controls.Add(this);
+        }
+        private void WindowOnMouseDown(MouseButtonEventArgs obj)
+        {
+            if (MouseInside && obj.Button == MouseButton.Left)
+            {
+                var s = true;
+                foreach (var h in SubHitBoxes)
+                    if (h.MouseInside)
+                    {
+                        h.SendClick();
+                        s = false;
+                    }
+                if (s)
+                    TrigerClick();
+            }
+            if (MouseInside && obj.Button == MouseButton.Right && ContextMenu != null && Window.HoveringControl == this)
+                ContextMenu.ShowContext(Window);
+            if (obj.Button != MouseButton.Right && ContextMenu != null && ContextMenu.Visible)
+                ContextMenu.HideContext(Window);
         }
         ~Rectangle()
         {

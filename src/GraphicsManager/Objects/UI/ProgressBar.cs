@@ -8,6 +8,32 @@ using OpenTK.Mathematics;
 namespace GraphicsManager.Objects;
 
 public partial class ProgressBar<TNumber> : ParentBase where TNumber : INumber<TNumber> {
+    public ProgressBar() : base(null) {
+        ProgresRct = new Rectangle() { IgnoreHover = true, BackgroundColor = Color4.Green, Anchor = ObjectAnchor.All };
+        this.Controls.Add(ProgresRct);
+    }
+
+    public ProgressBar(Texture Background, Texture Progress) : base(Background) {
+        ProgresRct = new Rectangle(Progress) { IgnoreHover = true, BackgroundColor = Color4.Green, TextureDisplay = TextureDisplay.ProgressHorizontalCenter, Anchor = ObjectAnchor.All };
+        this.TextureDisplay = TextureDisplay.VerticalCenter;
+        this.Controls.Add(ProgresRct);
+    }
+
+    public ProgressBar(Texture Background) : this(Background, Background) {
+    }
+
+    /// <summary>
+    /// the width in pixels that <paramref name="Value"/> fills inside the bar; a DrawingGap that is ignored is not taken off
+    /// </summary>
+    public int GetInternalocation(TNumber Value, bool IgnoreStart = false, bool IgnoreEnd = false) {
+        if (DisallowAboveMax && Value > MaxProgressValue) {
+            Value = MaxProgressValue;
+        }
+
+        int w = Size.X - (IgnoreStart ? 0 : DrawingGap.X) - (IgnoreEnd ? 0 : DrawingGap.Z);
+        return TNumber.IsZero(MaxProgressValue) ? 0 : (int)(w * double.CreateTruncating(Value) / double.CreateTruncating(MaxProgressValue));
+    }
+
     public Color4 ProgressColor {
         get => this.ProgresRct.BackgroundColor;
         set => this.ProgresRct.BackgroundColor = value;

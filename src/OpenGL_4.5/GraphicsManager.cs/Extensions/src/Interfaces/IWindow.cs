@@ -1,5 +1,3 @@
-using GraphicsManager.Core;
-using GraphicsManager.Forms;
 using GraphicsManager.Objects.Core;
 using OpenTK.Graphics.OpenGL4;
 using OpenTK.Mathematics;
@@ -21,6 +19,8 @@ namespace GraphicsManager.Interfaces
         public bool LastFrameIsResize { get; }
         
         public bool UseSubFrames { get; set; }
+        public bool UseLiveView { get; }
+        public ContextMenu ActiveMenu { get; set; }
 
         public void CheckParent(IParent p, IRenderObject c, int xx, Vector2i di);
         public void CheckParent(IParent p);

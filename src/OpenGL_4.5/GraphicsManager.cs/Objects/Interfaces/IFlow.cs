@@ -1,0 +1,7 @@
+namespace GraphicsManager.Interfaces
+{
+    public interface IFlow
+    {
+        public void ForceScrollUpdate();
+    }
+}

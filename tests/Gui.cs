@@ -1,0 +1,68 @@
+using System.Diagnostics;
+using System.IO.Compression;
+using GraphicsManager;
+using GraphicsManager.Objects.Core;
+using OpenTK.Graphics.OpenGL4;
+using OpenTK.Mathematics;
+using OpenTK.Windowing.Desktop;
+using OpenTK.Windowing.GraphicsLibraryFramework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GraphicsManager.Tests;
+
+/// <summary>Opens real windows (under Xvfb), reads back what they drew and drives the X pointer and keyboard.</summary>
+public static class Gui
+{
+    public const string Ttf = "/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf";
+
+    public static Window NewWindow(int w = 200, int h = 150)
+    {
+        var window = new Window(new NativeWindowSettings { Size = new Vector2i(w, h), Title = "test" }) { LogFrames = false };
+        window.Location = new Vector2i(0, 0);
+        GLFW.PollEvents();
+        return window;
+    }
+
+    /// <summary>The colour at (x, y) of what the window last drew (Mesa keeps it in the back buffer after a swap), y counted down from its top.</summary>
+    public static (byte R, byte G, byte B) Pixel(Window window, int x, int y)
+    {
+        window.Context.MakeCurrent();
+        var p = new byte[4];
+        GL.ReadBuffer(ReadBufferMode.Back);
+        GL.PixelStore(PixelStoreParameter.PackAlignment, 1);
+        GL.ReadPixels(x, window.CS.Y - 1 - y, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, p);
+        return (p[0], p[1], p[2]);
+    }
+
+    public static Stream Zip(params string[] names)
+    {
+        var zip = new MemoryStream();
+        using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            foreach (var name in names)
+                archive.CreateEntryFromFile(Ttf, name);
+        zip.Position = 0;
+        return zip;
+    }
+
+    public static FontFamily Family(string name = "DejaVu") => FontFamily.LoadFontFamily(Zip(name + "-Regular.ttf"), name);
+
+    public static Texture Png(Window window)
+    {
+        using var png = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "button.png"));
+        return window.TextureManager.AddTexture(png);
+    }
+
+    /// <summary>Runs xdotool against the X display, then lets the windows handle what it sent.</summary>
+    public static void Xdo(string args)
+    {
+        using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { RedirectStandardError = true })!)
+            p.WaitForExit();
+        for (int i = 0; i < 5; i++)
+        {
+            Thread.Sleep(20);
+            GLFW.PollEvents();
+        }
+    }
+}

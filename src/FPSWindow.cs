@@ -472,7 +472,7 @@ namespace GraphicsManager{
 			public virtual void CheckParent(IParent p, IRenderObject c, int xx,Vector2i di){
 				if((p.IgnoreVisForChildren || p.Controls.Length <= 1 || xx >= p.Controls.Length || c.Visible == false || c is ILabel || (c is Rectangle cr && cr.BackgroundColor.A <= alpha))){return;}
 				
-				for(int i = xx;i > 0;i--){
+				for(int i = xx;i >= 0;i--){
 					if(!p.Controls[i].IsVisible || (p.Controls[i].Location.X + di.X >= c.Location.X && p.Controls[i].Location.X + p.Controls[i].Size.X + di.X - c.Size.X <= c.Location.X
 					&& p.Controls[i].Location.Y + di.Y >= c.Location.Y && p.Controls[i].Location.Y + p.Controls[i].Size.Y + di.Y - c.Size.Y <= c.Location.Y)){
 						p.Controls[i].NotifiNotVisible();

@@ -294,7 +294,7 @@ namespace GraphicsManager
                     return;
 
             }
-            for (int b = xx; b > 0; b--)
+            for (int b = xx; b >= 0; b--)
             {
                 if (!p.Controls[b].IsVisible ||
                     (((p.Controls[b].Location.X + di.X) >= c.Location.X) &&

@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.IO.Compression;
+using System.Runtime.ExceptionServices;
 using GraphicsManager;
+using GraphicsManager.Interfaces;
 using GraphicsManager.Objects.Core;
 using OpenTK.Graphics.OpenGL4;
 using OpenTK.Mathematics;
@@ -26,7 +28,7 @@ public static class Gui
     }
 
     /// <summary>The colour at (x, y) of what the window last drew (Mesa keeps it in the back buffer after a swap), y counted down from its top.</summary>
-    public static (byte R, byte G, byte B) Pixel(Window window, int x, int y)
+    public static (byte R, byte G, byte B) Pixel(IWindow window, int x, int y)
     {
         window.Context.MakeCurrent();
         var p = new byte[4];
@@ -48,21 +50,51 @@ public static class Gui
 
     public static FontFamily Family(string name = "DejaVu") => FontFamily.LoadFontFamily(Zip(name + "-Regular.ttf"), name);
 
-    public static Texture Png(Window window)
+    public static Texture Png(Window window, string name = "button.png")
     {
-        using var png = File.OpenRead(Path.Combine(AppContext.BaseDirectory, "button.png"));
+        using var png = File.OpenRead(Path.Combine(AppContext.BaseDirectory, name));
         return window.TextureManager.AddTexture(png);
     }
 
-    /// <summary>Runs xdotool against the X display, then lets the windows handle what it sent.</summary>
+    /// <summary>
+    /// Starts the window's own loop (StartRender) and runs <paramref name="script"/> beside it once the window has
+    /// loaded; the window is closed when the script ends, and what the script threw is thrown here.
+    /// </summary>
+    public static void Run(Window window, Action script)
+    {
+        ExceptionDispatchInfo failure = null;
+        window.WindowLoaded += _ =>
+        {
+            Task.Run(() =>
+            {
+                try { script(); }
+                catch (Exception e) { failure = ExceptionDispatchInfo.Capture(e); }
+                finally { window.Invoke(window.Close); }
+            });
+            return Task.CompletedTask;
+        };
+        window.StartRender();
+        failure?.Throw();
+    }
+
+    /// <summary>Runs <paramref name="f"/> on the window's loop and waits for its result.</summary>
+    public static T OnLoop<T>(Window window, Func<T> f)
+    {
+        var result = new TaskCompletionSource<T>();
+        window.Invoke(() =>
+        {
+            try { result.SetResult(f()); }
+            catch (Exception e) { result.SetException(e); }
+        });
+        Assert.True(result.Task.Wait(5000), "the window's loop did not run the action");
+        return result.Task.Result;
+    }
+
+    /// <summary>Sends pointer or keyboard input to the X display with xdotool and gives the loop time to handle it.</summary>
     public static void Xdo(string args)
     {
         using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { RedirectStandardError = true })!)
             p.WaitForExit();
-        for (int i = 0; i < 5; i++)
-        {
-            Thread.Sleep(20);
-            GLFW.PollEvents();
-        }
+        Thread.Sleep(150);
     }
 }

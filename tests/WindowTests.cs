@@ -1,17 +1,26 @@
+using GraphicsManager.Enums;
+using GraphicsManager.Interfaces;
+using GraphicsManager.Objects;
 using GraphicsManager.Objects.Core;
 using OpenTK.Mathematics;
+using OpenTK.Windowing.Common;
+using OpenTK.Windowing.Common.Input;
+using OpenTK.Windowing.Desktop;
+using OpenTK.Windowing.GraphicsLibraryFramework;
 using Xunit;
 
 namespace GraphicsManager.Tests;
 
 public class WindowTests
 {
+    private static readonly Color4 Red = new(255, 0, 0, 255), Blue = new(0, 0, 255, 255);
+
     [Fact]
     public void DrawsARectangleOverTheBackground()
     {
         using var window = Gui.NewWindow();
-        window.BackgroundColor = new Color4(0, 0, 255, 255);
-        window.Controls.Add(new Rectangle { Location = new(20, 30), Size = new(50, 40), BackgroundColor = new Color4(255, 0, 0, 255) });
+        window.BackgroundColor = Blue;
+        window.Controls.Add(new Rectangle { Location = new(20, 30), Size = new(50, 40), BackgroundColor = Red });
 
         window.DrawFrame();
 
@@ -20,5 +29,236 @@ public class WindowTests
         Assert.Equal((0, 0, 255), Gui.Pixel(window, 19, 31));
         Assert.Equal((0, 0, 255), Gui.Pixel(window, 71, 50));
         Assert.Equal((0, 0, 255), Gui.Pixel(window, 40, 71));
+    }
+
+    [Fact]
+    public void StartRenderLoadsDrawsRaisesWindowLoadedAndCloseCleansTheControls()
+    {
+        using var window = Gui.NewWindow();
+        var label = new Label(Gui.Family()) { Text = "x" };
+        var rect = new Rectangle { Location = new(10, 10), Size = new(20, 20), BackgroundColor = Red };
+        window.Controls.Add(rect);
+        window.Controls.Add(label);
+        bool loadedBeforeEvent = false;
+        (byte, byte, byte) drawn = default;
+        window.WindowLoaded += _ =>
+        {
+            loadedBeforeEvent = rect.Loaded && label.Loaded;
+            drawn = Gui.Pixel(window, 15, 15);
+            return Task.CompletedTask;
+        };
+
+        Gui.Run(window, () => { });
+
+        Assert.True(loadedBeforeEvent);
+        Assert.Equal((255, 0, 0), drawn);
+        Assert.True(window.IsExiting);
+        Assert.False(label.Loaded);
+    }
+
+    [Fact]
+    public void ResizingLaysControlsOutByAnchorAndDistance()
+    {
+        using var window = Gui.NewWindow(200, 150);
+        var fill = new Rectangle { Location = new(10, 10), Size = new(100, 50), Anchor = ObjectAnchor.All, BackgroundColor = Red };
+        var corner = new Rectangle { Location = new(170, 120), Size = new(20, 20), Anchor = ObjectAnchor.Right | ObjectAnchor.Bottom, BackgroundColor = Blue };
+        var centred = new Rectangle { Location = new(80, 70), Size = new(40, 10), Anchor = ObjectAnchor.PreventWidthChange | ObjectAnchor.Top };
+        window.Controls.Add(fill);
+        window.Controls.Add(corner);
+        window.Controls.Add(centred);
+        window.DrawFrame();
+
+        window.SetWindowSize(new Vector2i(300, 200));
+        GLFW.PollEvents();
+        window.DrawFrame();
+
+        Assert.Equal(new Vector2i(200, 100), fill.Size);
+        Assert.Equal(new Vector2i(270, 170), corner.Location);
+        Assert.Equal(new Vector2i(20, 20), corner.Size);
+        Assert.Equal(new Vector2i(130, 70), centred.Location);
+        Assert.Equal((0, 0, 255), Gui.Pixel(window, 285, 185));
+        Assert.Equal((255, 0, 0), Gui.Pixel(window, 205, 105));
+    }
+
+    [Fact]
+    public void HoverSetsTheControlTheCursorAndTheHitBox()
+    {
+        using var window = Gui.NewWindow();
+        var box = new SubHitBox { Location = new(0, 0), Size = new(10, 10), HoverMouse = MouseCursor.Default };
+        var rect = new Rectangle { Location = new(50, 50), Size = new(60, 40), HoverMouse = MouseCursor.IBeam };
+        rect.SubHitBoxes.Add(box);
+        var events = new List<string>();
+        rect.MouseEnter += _ => { events.Add("enter"); return Task.CompletedTask; };
+        rect.MouseLeave += _ => { events.Add("leave"); return Task.CompletedTask; };
+        window.Controls.Add(rect);
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 80 70");
+            Assert.Same(rect, Gui.OnLoop(window, () => window.HoveringControl));
+            Assert.Same(MouseCursor.IBeam, Gui.OnLoop(window, () => window.Cursor));
+            Assert.Null(window.HoveringHitBox);
+            Gui.Xdo("mousemove 55 55");
+            Assert.Same(box, Gui.OnLoop(window, () => window.HoveringHitBox));
+            Assert.True(box.MouseInside);
+            Gui.Xdo("mousemove 150 120");
+            Assert.Null(Gui.OnLoop(window, () => window.HoveringControl));
+            Assert.Same(window.HoverMouse, Gui.OnLoop(window, () => window.Cursor));
+            Assert.False(box.MouseInside);
+        });
+
+        Assert.Equal(["enter", "leave"], events);
+    }
+
+    [Fact]
+    public void F11TogglesFullscreenAndBack()
+    {
+        using var window = Gui.NewWindow();
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 20 20");
+            Gui.Xdo("key F11");
+            Assert.Equal(WindowState.Fullscreen, Gui.OnLoop(window, () => window.WindowState));
+            Assert.Equal(new Vector2i(1280, 1024), Gui.OnLoop(window, () => window.CS));
+            Gui.Xdo("key F11");
+            Assert.Equal(WindowState.Normal, Gui.OnLoop(window, () => window.WindowState));
+            Assert.Equal(new Vector2i(200, 150), Gui.OnLoop(window, () => window.CS));
+        });
+    }
+
+    [Fact]
+    public void CustomF11HidesTheBorderAndRestoresIt()
+    {
+        using var window = Gui.NewWindow();
+        window.CustomF11 = true;
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 20 20");
+            Gui.Xdo("key F11");
+            Assert.Equal(WindowBorder.Hidden, Gui.OnLoop(window, () => window.WindowBorder));
+            Assert.Equal(new Vector2i(4090, 0), Gui.OnLoop(window, () => window.Location));
+            Gui.Xdo("mousemove 4100 10");
+            Gui.Xdo("key F11");
+            Assert.Equal(WindowBorder.Resizable, Gui.OnLoop(window, () => window.WindowBorder));
+            Assert.Equal(new Vector2i(0, 0), Gui.OnLoop(window, () => window.Location));
+        });
+    }
+
+    [Fact]
+    public void KeysAndTextGoToTheFocusedControl()
+    {
+        using var window = Gui.NewWindow();
+        var probe = new KeyProbe();
+        window.focused = probe;
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 20 20");
+            Gui.Xdo("type ab");
+        });
+
+        Assert.Equal("ab", probe.Text);
+        Assert.Contains(Keys.V - ('V' - 'A'), probe.Keys);
+    }
+
+    [Fact]
+    public void CenterWindowMovesItToTheMiddleOfTheMonitor()
+    {
+        using var window = Gui.NewWindow(200, 150);
+
+        window.CenterWindow(0);
+        GLFW.PollEvents();
+
+        Assert.Equal(new Vector2i(540, 437), window.Location);
+    }
+
+    [Fact]
+    public void InvokeRunsOnTheLoopThread()
+    {
+        using var window = Gui.NewWindow();
+        int loopThread = 0;
+        window.WindowLoaded += _ =>
+        {
+            loopThread = Environment.CurrentManagedThreadId;
+            return Task.CompletedTask;
+        };
+
+        Gui.Run(window, () =>
+        {
+            Assert.True(window.InvokeRequired);
+            Assert.Equal(loopThread, Gui.OnLoop(window, () => Environment.CurrentManagedThreadId));
+            Assert.False(Gui.OnLoop(window, () => window.InvokeRequired));
+        });
+    }
+
+    [Fact]
+    public void AControlCoveredByAnOpaqueOneIsNotVisible()
+    {
+        using var window = Gui.NewWindow();
+        var hidden = new Rectangle { Location = new(20, 20), Size = new(10, 10) };
+        var seen = new Rectangle { Location = new(100, 20), Size = new(10, 10) };
+        window.Controls.Add(hidden);
+        window.Controls.Add(seen);
+        window.Controls.Add(new Rectangle { Location = new(10, 10), Size = new(40, 40), BackgroundColor = Red });
+        window.Controls.Add(new Rectangle { Location = new(90, 10), Size = new(40, 40), BackgroundColor = new Color4(255, 0, 0, 128) });
+
+        window.DrawFrame();
+
+        Assert.False(hidden.IsVisible);
+        Assert.True(seen.IsVisible);
+    }
+
+    [Theory]
+    [InlineData(TextureDisplay.Clamped)]
+    [InlineData(TextureDisplay.HorizontalCenter)]
+    [InlineData(TextureDisplay.Center)]
+    [InlineData(TextureDisplay.ProgressHorizontalCenter)]
+    public void DrawsATextureUprightWhereItsLocationSays(TextureDisplay display)
+    {
+        using var window = Gui.NewWindow();
+        window.BackgroundColor = new Color4(0, 0, 0, 255);
+        var rect = new Rectangle(Gui.Png(window, "updown.png")) { Location = new(40, 30), Size = new(90, 60), TextureDisplay = display };
+        window.Controls.Add(rect);
+
+        window.DrawFrame();
+
+        Assert.Equal((255, 0, 0), Gui.Pixel(window, 85, 33));
+        Assert.Equal((0, 0, 255), Gui.Pixel(window, 85, 86));
+        Assert.Equal((0, 0, 0), Gui.Pixel(window, 85, 28));
+        Assert.Equal((0, 0, 0), Gui.Pixel(window, 38, 60));
+    }
+
+    [Fact]
+    public void FPSWindowDrawsEveryFrameAndRunsInvokesFirst()
+    {
+        using var window = new FPSWindow(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) });
+        window.Controls.Add(new Rectangle { Location = new(20, 20), Size = new(30, 30), BackgroundColor = Red });
+        int first = -1, next = -1;
+        (byte, byte, byte) drawn = default;
+        window.Invoke(() =>
+        {
+            first = window.Frame;
+            window.Invoke(() =>
+            {
+                next = window.Frame;
+                drawn = Gui.Pixel(window, 25, 25);
+                window.Close();
+            });
+        });
+
+        window.Run();
+
+        Assert.Equal(first + 1, next);
+        Assert.Equal((255, 0, 0), drawn);
+    }
+
+    private class KeyProbe : Rectangle
+    {
+        public string Text = "";
+        public List<Keys> Keys = [];
+        public override void SendKeyEvent(KeyboardKeyEventArgs KeyArgs) => Keys.Add(KeyArgs.Key);
+        public override void SendClipEvent(string ClipString) => Text += ClipString;
     }
 }

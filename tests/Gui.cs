@@ -38,17 +38,29 @@ public static class Gui
         return (p[0], p[1], p[2]);
     }
 
-    public static Stream Zip(params string[] names)
+    /// <summary>A zip of DejaVu fonts: each pair is a file of fonts-dejavu-core and its name in the zip.</summary>
+    public static Stream Zip(params (string File, string Name)[] fonts)
     {
         var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
-            foreach (var name in names)
-                archive.CreateEntryFromFile(Ttf, name);
+            foreach (var (file, name) in fonts)
+                archive.CreateEntryFromFile(Path.Combine(Path.GetDirectoryName(Ttf)!, file), name);
         zip.Position = 0;
         return zip;
     }
 
-    public static FontFamily Family(string name = "DejaVu") => FontFamily.LoadFontFamily(Zip(name + "-Regular.ttf"), name);
+    public static FontFamily Family(string name = "DejaVu", string file = "DejaVuSans.ttf") => FontFamily.LoadFontFamily(Zip((file, name + "-Regular.ttf")), name);
+
+    /// <summary>How many pixels of the box at (x, y) of size (w, h) match.</summary>
+    public static int Count(IWindow window, int x, int y, int w, int h, Func<(byte R, byte G, byte B), bool> match)
+    {
+        int n = 0;
+        for (int i = x; i < x + w; i++)
+            for (int j = y; j < y + h; j++)
+                if (match(Pixel(window, i, j)))
+                    n++;
+        return n;
+    }
 
     public static Texture Png(Window window, string name = "button.png")
     {

@@ -67,7 +67,7 @@ public class FontInteraction
         {
             if (i != value)
             {
-                CurrentFonts = new Font[Families_.Count];
+                CurrentFonts = (Font[])CurrentFonts.Clone();
                 for (int l = 0; l < Families_.Count; l++)
                 {
                     if (value)

@@ -92,7 +92,7 @@ namespace GraphicsManager.Objects.Core.Fonts
             {
                 if (i != value)
                 {
-                    CurrentFonts = new Font[Families_.Count];
+                    CurrentFonts = (Font[])CurrentFonts.Clone();
                     for (int j = 0; j < Families_.Count; j++)
                     {
                         if (value)

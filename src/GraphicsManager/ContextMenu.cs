@@ -47,6 +47,7 @@ public class ContextMenu : Window
 		contextMenu.fl = newLayout;
 		controls.Add(layout);
 		Items.ControlAdded += ItemsOnControlAdded;
+		MouseMove += HoverCheck;
 		BackgroundColor = new Color4((byte)0, (byte)0, (byte)0, (byte)0);
 	}
 
@@ -105,7 +106,7 @@ public class ContextMenu : Window
 			base.Location = new Vector2i(Parent.Location.X + (int)Parent.MousePosition.X, Parent.Location.Y + (int)Parent.MousePosition.Y);
 			base.IsVisible = true;
 			base.Focus();
-			GL.Viewport(0, 0, base.Size.X, base.Size.Y);
+			SetWindowSize(base.Size);
 			DrawFrame();
 		}
 	}

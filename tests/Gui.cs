@@ -77,12 +77,12 @@ public static class Gui
         ExceptionDispatchInfo failure = null;
         window.WindowLoaded += _ =>
         {
-            Task.Run(() =>
+            new Thread(() =>
             {
                 try { script(); }
                 catch (Exception e) { failure = ExceptionDispatchInfo.Capture(e); }
                 finally { window.Invoke(window.Close); }
-            });
+            }).Start();
             return Task.CompletedTask;
         };
         window.StartRender();
@@ -100,6 +100,14 @@ public static class Gui
         });
         Assert.True(result.Task.Wait(5000), "the window's loop did not run the action");
         return result.Task.Result;
+    }
+
+    /// <summary>Waits up to two seconds for <paramref name="condition"/>, for what a control's own timer does.</summary>
+    public static bool Until(Func<bool> condition)
+    {
+        for (int i = 0; i < 100 && !condition(); i++)
+            Thread.Sleep(20);
+        return condition();
     }
 
     /// <summary>Sends pointer or keyboard input to the X display with xdotool and gives the loop time to handle it.</summary>

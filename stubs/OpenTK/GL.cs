@@ -39,8 +39,18 @@ namespace OpenTK.Graphics.OpenGL4
     {
         private static S.GL api;
 
-        /// <summary>Binds the GL functions; NativeWindow calls it once a context is current.</summary>
-        public static void Load(Func<string, nint> getProcAddress) => api ??= S.GL.GetApi(getProcAddress);
+        /// <summary>
+        /// Binds the GL functions; NativeWindow calls it once a context is current. Silk.NET looks each function up
+        /// on its first call, which needs a current context, so the ones that finalizers call are looked up here.
+        /// </summary>
+        public static void Load(Func<string, nint> getProcAddress)
+        {
+            if (api != null) return;
+            api = S.GL.GetApi(getProcAddress);
+            api.BindBuffer(S.BufferTargetARB.ArrayBuffer, 0);
+            api.DeleteBuffer(0);
+            api.DeleteVertexArray(0);
+        }
 
         public static void ActiveTexture(TextureUnit unit) => api.ActiveTexture((S.TextureUnit)unit);
         public static void BindBuffer(BufferTarget target, int buffer) => api.BindBuffer((S.BufferTargetARB)target, (uint)buffer);
@@ -59,8 +69,8 @@ namespace OpenTK.Graphics.OpenGL4
 
         public static void Clear(ClearBufferMask mask) => api.Clear((S.ClearBufferMask)mask);
         public static void ClearColor(float r, float g, float b, float a) => api.ClearColor(r, g, b, a);
-        public static void DeleteBuffer(int buffer) => api?.DeleteBuffer((uint)buffer);
-        public static void DeleteVertexArray(int array) => api?.DeleteVertexArray((uint)array);
+        public static void DeleteBuffer(int buffer) => api.DeleteBuffer((uint)buffer);
+        public static void DeleteVertexArray(int array) => api.DeleteVertexArray((uint)array);
         public static void DrawArrays(PrimitiveType mode, int first, int count) => api.DrawArrays((S.PrimitiveType)mode, first, (uint)count);
         public static void DrawBuffer(DrawBufferMode mode) => api.DrawBuffer((S.DrawBufferMode)mode);
         public static void DrawElements(PrimitiveType mode, int count, DrawElementsType type, int offset)

@@ -53,6 +53,7 @@ namespace GraphicsManager.Objects
             }
             btn.Clicked += TmpOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
+            AddTabHitBox(btn);
             page.Anchor = ObjectAnchor.All;
             page.Location = new Vector2i(Border, btn.Location.Y + btn.Size.Y + TabSpace);
             page.Size = new Vector2i((Size.X - Border - Border), Size.Y - page.Location.Y - Border);
@@ -79,6 +80,7 @@ namespace GraphicsManager.Objects
             }
             btn.Clicked += TmpOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
+            AddTabHitBox(btn);
             page.Anchor = ObjectAnchor.All;
             page.Location = new Vector2i(Border, btn.Location.Y + btn.Size.Y + TabSpace);
             page.Size = new Vector2i((Size.X - Border - Border), Size.Y - page.Location.Y - Border);
@@ -87,6 +89,17 @@ namespace GraphicsManager.Objects
             Controls.Add(page);
         }
 
+
+        private void AddTabHitBox(RoundedButton btn)
+        {
+            var box = new SubHitBox { Location = btn.Location, Size = btn.Size };
+            box.Clicked += _ =>
+            {
+                btn.TrigerClick();
+                return Task.CompletedTask;
+            };
+            SubHitBoxes.Add(box);
+        }
 
         private Task TmpOnClicked(IRenderObject arg)
         {

@@ -20,7 +20,6 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle()
         {
-            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             Anchor = Enums.ObjectAnchor.All
@@ -32,7 +31,6 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle(Progress)
         {
-            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             TextureDisplay = Enums.TextureDisplay.ProgressHorizontalCenter,
@@ -46,7 +44,6 @@ public class ProgressBar : ParentBase
     {
         ProgresRct = new Rectangle(Background)
         {
-            Location = new Vector2i((int)gap, (int)gap),
             IgnoreHover = true,
             BackgroundColor = Color4.Green,
             TextureDisplay = Enums.TextureDisplay.ProgressHorizontalCenter,
@@ -137,7 +134,9 @@ public class ProgressBar : ParentBase
     {
         if (UpdateOnDraw)
         {
+            BlockDraw = true;
             UpdateProgress();
+            BlockDraw = false;
         }
 
         base.Draw(x, y, sx, sy, sw, sh);

@@ -70,6 +70,7 @@ public abstract class ParentBase : Rectangle, IParent
 
     public override void Draw(int x, int y, int sx, int sy, int sw, int sh)
     {
+        int px = sx, py = sy, pw = sw, ph = sh;
         if (!Loaded || !Visible || !UpdateScissorBox(ref x, ref y, ref sx, ref sy, ref sw, ref sh, 0, 0, 0, 0, true))
             return;
         DrawBase();
@@ -89,6 +90,7 @@ public abstract class ParentBase : Rectangle, IParent
         }
         OldWidth = Size.X;
         OldHeight = Size.Y;
+        GL.Scissor(px, Window.CS.Y - py - ph, pw, ph);
     }
 
     public virtual void ResizeDraw(int x, int y, int sx, int sy, int sw, int sh) => Draw(x, y, sx, sy, sw, sh);

@@ -93,7 +93,9 @@ public partial class ProgressBar<TNumber> : ParentBase where TNumber : INumber<T
 
     public override void Draw(int x, int y, int sx, int sy, int sw, int sh) {
         if (UpdateOnDraw) {
+            BlockDraw = true;
             UpdateProgress();
+            BlockDraw = false;
         }
 
         base.Draw(x, y, sx, sy, sw, sh);

@@ -164,6 +164,26 @@ public class WindowTests
     }
 
     [Fact]
+    public void DroppedFilesReachTheHoveredControl()
+    {
+        using var window = Gui.NewWindow();
+        var rect = new Rectangle { Location = new(50, 50), Size = new(60, 40) };
+        string[] dropped = null;
+        rect.FilesDroped += (_, files) => { dropped = files; return Task.CompletedTask; };
+        window.Controls.Add(rect);
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 80 70");
+            using var drop = System.Diagnostics.Process.Start("python3", [Path.Combine(AppContext.BaseDirectory, "xdnd.py"), "/tmp/a b.txt", "/tmp/c.png"]);
+            drop.WaitForExit();
+            Assert.Equal(0, drop.ExitCode);
+        });
+
+        Assert.Equal(["/tmp/a b.txt", "/tmp/c.png"], dropped);
+    }
+
+    [Fact]
     public void CenterWindowMovesItToTheMiddleOfTheMonitor()
     {
         using var window = Gui.NewWindow(200, 150);

@@ -195,22 +195,24 @@ public class WindowTests
     }
 
     [Fact]
-    public void InvokeRunsOnTheLoopThread()
+    public void StartRenderAsyncRunsTheLoopOnItsOwnThreadAndInvokeRunsThere()
     {
         using var window = Gui.NewWindow();
-        int loopThread = 0;
+        var loaded = new TaskCompletionSource<int>();
         window.WindowLoaded += _ =>
         {
-            loopThread = Environment.CurrentManagedThreadId;
+            loaded.SetResult(Environment.CurrentManagedThreadId);
             return Task.CompletedTask;
         };
 
-        Gui.Run(window, () =>
-        {
-            Assert.True(window.InvokeRequired);
-            Assert.Equal(loopThread, Gui.OnLoop(window, () => Environment.CurrentManagedThreadId));
-            Assert.False(Gui.OnLoop(window, () => window.InvokeRequired));
-        });
+        window.StartRenderAsync();
+
+        Assert.True(loaded.Task.Wait(5000));
+        Assert.NotEqual(Environment.CurrentManagedThreadId, loaded.Task.Result);
+        Assert.True(window.InvokeRequired);
+        Assert.Equal(loaded.Task.Result, Gui.OnLoop(window, () => Environment.CurrentManagedThreadId));
+        Assert.False(Gui.OnLoop(window, () => window.InvokeRequired));
+        Gui.OnLoop(window, () => { window.Close(); return 0; });
     }
 
     [Fact]

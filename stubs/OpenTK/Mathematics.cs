@@ -7,7 +7,6 @@ namespace OpenTK.Mathematics
     public struct Vector2
     {
         public float X, Y;
-        public Vector2(float value) { X = value; Y = value; }
         public Vector2(float x, float y) { X = x; Y = y; }
     }
 

@@ -160,7 +160,7 @@ public class WindowTests
         });
 
         Assert.Equal("ab", probe.Text);
-        Assert.Contains(Keys.V - ('V' - 'A'), probe.Keys);
+        Assert.Contains((Keys)'A', probe.Keys);
     }
 
     [Fact]
@@ -274,6 +274,34 @@ public class WindowTests
 
         Assert.Equal(first + 1, next);
         Assert.Equal((255, 0, 0), drawn);
+    }
+
+    [Fact]
+    public void FPSWindowTracksHoverAndSendsKeysToTheFocusedControl()
+    {
+        using var window = new FPSWindow(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) }) { Location = new(0, 0) };
+        var probe = new KeyProbe { Location = new(50, 50), Size = new(60, 40), HoverMouse = MouseCursor.IBeam };
+        window.Controls.Add(probe);
+        window.focused = probe;
+        IRenderObject hovered = null;
+        MouseCursor cursor = null;
+        new Thread(() =>
+        {
+            Gui.Xdo("mousemove 80 70");
+            Gui.Xdo("type a");
+            window.Invoke(() =>
+            {
+                (hovered, cursor) = (window.HoveringControl, window.Cursor);
+                window.Close();
+            });
+        }).Start();
+
+        window.Run();
+
+        Assert.Same(probe, hovered);
+        Assert.Same(MouseCursor.IBeam, cursor);
+        Assert.Equal("a", probe.Text);
+        Assert.Contains((Keys)'A', probe.Keys);
     }
 
     private class KeyProbe : Rectangle

@@ -173,19 +173,23 @@ public class ControlTests
         Gui.Run(window, () =>
         {
             Gui.Xdo("mousemove 30 40");
-            Gui.OnLoop(window, () => { other.ShowContext(window); menu.ShowContext(window); return 0; });
-            Assert.Same(menu, window.ActiveMenu);
-            Assert.False(other.IsVisible);
-            Assert.True(menu.IsVisible);
-            Assert.Equal(new Vector2i(30, 40), menu.Location);
+            var shown = Gui.OnLoop(window, () =>
+            {
+                menu.ShowContext(window);
+                return (window.ActiveMenu, menu.IsVisible, menu.Location);
+            });
+            Assert.Equal((menu, true, new Vector2i(30, 40)), shown);
             Gui.Xdo("mousemove 60 70 click 1");
             Assert.Equal([second], clicked);
+            Assert.True(Gui.OnLoop(window, () =>
+            {
+                other.ShowContext(window);
+                return window.ActiveMenu == other && !menu.IsVisible && other.IsVisible;
+            }));
             Gui.OnLoop(window, () => { window.Focus(); return 0; });
-            Thread.Sleep(200);
-            Assert.False(Gui.OnLoop(window, () => menu.IsVisible));
-            Assert.Null(window.ActiveMenu);
+            Assert.True(Gui.Until(() => Gui.OnLoop(window, () => !other.IsVisible && window.ActiveMenu == null)));
             Gui.OnLoop(window, () => { menu.ShowContext(window); menu.HideContext(window); return 0; });
-            Assert.False(Gui.OnLoop(window, () => menu.IsVisible));
+            Assert.False(Gui.OnLoop(window, () => menu.IsVisible || window.ActiveMenu != null));
         });
         menu.Dispose();
         other.Dispose();

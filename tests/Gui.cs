@@ -72,6 +72,8 @@ public static class Gui
     /// Starts the window's own loop (StartRender) and runs <paramref name="script"/> beside it once the window has
     /// loaded; the window is closed when the script ends, and what the script threw is thrown here.
     /// </summary>
+    private static Window running;
+
     public static void Run(Window window, Action script)
     {
         ExceptionDispatchInfo failure = null;
@@ -85,7 +87,9 @@ public static class Gui
             }).Start();
             return Task.CompletedTask;
         };
+        running = window;
         window.StartRender();
+        running = null;
         failure?.Throw();
     }
 
@@ -110,11 +114,19 @@ public static class Gui
         return condition();
     }
 
-    /// <summary>Sends pointer or keyboard input to the X display with xdotool and gives the loop time to handle it.</summary>
+    /// <summary>
+    /// Sends pointer or keyboard input to the X display with xdotool, then waits until the running window's loop has
+    /// processed events since (or a while, where no loop runs yet).
+    /// </summary>
     public static void Xdo(string args)
     {
         using (var p = Process.Start(new ProcessStartInfo("xdotool", args) { RedirectStandardError = true })!)
             p.WaitForExit();
-        Thread.Sleep(150);
+        Thread.Sleep(50);
+        if (running == null)
+            Thread.Sleep(100);
+        else
+            for (int i = 0; i < 2; i++)
+                OnLoop(running, () => 0);
     }
 }

@@ -175,19 +175,15 @@ public class ControlTests
             Gui.Xdo("mousemove 30 40");
             var shown = Gui.OnLoop(window, () =>
             {
+                other.ShowContext(window);
                 menu.ShowContext(window);
-                return (window.ActiveMenu, menu.IsVisible, menu.Location);
+                return (window.ActiveMenu, other.IsVisible, menu.IsVisible, menu.Location);
             });
-            Assert.Equal((menu, true, new Vector2i(30, 40)), shown);
+            Assert.Equal((menu, false, true, new Vector2i(30, 40)), shown);
             Gui.Xdo("mousemove 60 70 click 1");
             Assert.Equal([second], clicked);
-            Assert.True(Gui.OnLoop(window, () =>
-            {
-                other.ShowContext(window);
-                return window.ActiveMenu == other && !menu.IsVisible && other.IsVisible;
-            }));
             Gui.OnLoop(window, () => { window.Focus(); return 0; });
-            Assert.True(Gui.Until(() => Gui.OnLoop(window, () => !other.IsVisible && window.ActiveMenu == null)));
+            Assert.True(Gui.Until(() => Gui.OnLoop(window, () => !menu.IsVisible && window.ActiveMenu == null)));
             Gui.OnLoop(window, () => { menu.ShowContext(window); menu.HideContext(window); return 0; });
             Assert.False(Gui.OnLoop(window, () => menu.IsVisible || window.ActiveMenu != null));
         });

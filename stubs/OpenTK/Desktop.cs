@@ -94,9 +94,16 @@ namespace OpenTK.Windowing.Desktop
         });
         private static readonly SizeCallback onSize = (w, width, height) => Raise(w, n => n.OnResize(new ResizeEventArgs(new Vector2i(width, height))));
         private static readonly WindowCallback onClose = w => Raise(w, n => n.Close());
-        private static readonly FocusCallback onFocus = (w, f) => Raise(w, n => n.OnFocusedChanged(new FocusedChangedEventArgs(f != 0)));
+        // X reports focus that only follows the pointer as well; a window hears of a change of its own focus only
+        private static readonly FocusCallback onFocus = (w, f) => Raise(w, n =>
+        {
+            if (n.focused == (f != 0)) return;
+            n.focused = f != 0;
+            n.OnFocusedChanged(new FocusedChangedEventArgs(n.focused));
+        });
 
         private readonly GLFWGraphicsContext context;
+        private bool focused;
         private string title;
         private WindowBorder border;
         private MouseCursor cursor = MouseCursor.Default;

@@ -207,7 +207,6 @@ namespace OpenTK.Windowing.Desktop
 
         public Box2i ClientRectangle
         {
-            get => new(Location.X, Location.Y, Location.X + Size.X, Location.Y + Size.Y);
             set
             {
                 Location = value.Min;

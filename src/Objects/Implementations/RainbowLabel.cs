@@ -221,19 +221,17 @@ public class RainbowLabel : ILabel
 
     public void SetLocation(int x, int y)
     {
+        loc_ = new Vector2i(x, y);
+        if (this.Window == null || Parent == null)
         {
-            loc_ = new Vector2i(x, y);
-            if (this.Window == null || Parent == null)
-            {
-                return;
-            }
+            return;
+        }
 
-            if (this.Window.CanControleUpdate && Loaded)
-            {
-                this.Parent.TryDraw();
-                if (!this.Window.Context.IsCurrent)
-                    this.Window.Context.MakeCurrent();
-            }
+        if (this.Window.CanControleUpdate && Loaded)
+        {
+            this.Parent.TryDraw();
+            if (!this.Window.Context.IsCurrent)
+                this.Window.Context.MakeCurrent();
         }
     }
 

@@ -79,7 +79,7 @@ namespace GraphicsManager{
 
 			public IParent Parent { get; }
 
-			public MouseCursor HoverMouse { get; set; }
+			public MouseCursor HoverMouse { get; set; } = MouseCursor.Default;
 
 			public Vector2 LocationAsFloat { get; }
 
@@ -364,6 +364,10 @@ namespace GraphicsManager{
 				}
 				
 				FrameP1();
+				if(!IsLoaded){
+					IsLoaded = true;
+					WindowLoaded?.Invoke(this);
+				}
 				if(LastFrameIsResize){
 					DrawNewFrameToBackBuffer();
 					LastFrameIsResize = false;
@@ -378,6 +382,7 @@ namespace GraphicsManager{
             public int FPS { get; set; }
 
 			public event Func<FPSWindow,Task> WindowLoaded;
+			bool IsLoaded;
 			
 			void WhenMouseMove(MouseMoveEventArgs obj){
 				HoverCheck(obj);

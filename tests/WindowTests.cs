@@ -232,31 +232,35 @@ public class WindowTests
         Assert.True(seen.IsVisible);
     }
 
-    [Theory]
-    [InlineData(TextureDisplay.Clamped)]
-    [InlineData(TextureDisplay.HorizontalCenter)]
-    [InlineData(TextureDisplay.Center)]
-    [InlineData(TextureDisplay.ProgressHorizontalCenter)]
-    public void DrawsATextureUprightWhereItsLocationSays(TextureDisplay display)
+    [Fact]
+    public void DrawsTexturesUprightWhereTheirLocationsSayInEveryDisplay()
     {
-        using var window = Gui.NewWindow();
+        using var window = Gui.NewWindow(420);
         window.BackgroundColor = new Color4(0, 0, 0, 255);
-        var rect = new Rectangle(Gui.Png(window, "updown.png")) { Location = new(40, 30), Size = new(90, 60), TextureDisplay = display };
-        window.Controls.Add(rect);
+        var displays = new[] { TextureDisplay.Clamped, TextureDisplay.HorizontalCenter, TextureDisplay.Center, TextureDisplay.ProgressHorizontalCenter };
+        for (int i = 0; i < 4; i++)
+            window.Controls.Add(new Rectangle(Gui.Png(window, "updown.png")) { Location = new(10 + 100 * i, 30), Size = new(90, 60), TextureDisplay = displays[i] });
 
         window.DrawFrame();
 
-        Assert.Equal((255, 0, 0), Gui.Pixel(window, 85, 33));
-        Assert.Equal((0, 0, 255), Gui.Pixel(window, 85, 86));
-        Assert.Equal((0, 0, 0), Gui.Pixel(window, 85, 28));
-        Assert.Equal((0, 0, 0), Gui.Pixel(window, 38, 60));
+        for (int x = 10; x < 400; x += 100)
+        {
+            Assert.Equal((255, 0, 0), Gui.Pixel(window, x + 45, 33));
+            Assert.Equal((0, 0, 255), Gui.Pixel(window, x + 45, 86));
+            Assert.Equal((0, 0, 0), Gui.Pixel(window, x + 45, 28));
+            Assert.Equal((0, 0, 0), Gui.Pixel(window, x - 2, 60));
+            Assert.Equal((0, 0, 0), Gui.Pixel(window, x + 45, 100));
+        }
     }
 
     [Fact]
     public void FPSWindowDrawsEveryFrameAndRunsInvokesFirst()
     {
         using var window = new FPSWindow(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) });
-        window.Controls.Add(new Rectangle { Location = new(20, 20), Size = new(30, 30), BackgroundColor = Red });
+        var rect = new Rectangle { Location = new(20, 20), Size = new(30, 30), BackgroundColor = Red };
+        window.Controls.Add(rect);
+        bool? loaded = null;
+        window.WindowLoaded += _ => Task.FromResult(loaded = rect.Loaded);
         int first = -1, next = -1;
         (byte, byte, byte) drawn = default;
         window.Invoke(() =>
@@ -274,6 +278,7 @@ public class WindowTests
 
         Assert.Equal(first + 1, next);
         Assert.Equal((255, 0, 0), drawn);
+        Assert.True(loaded);
     }
 
     [Fact]
@@ -284,22 +289,22 @@ public class WindowTests
         window.Controls.Add(probe);
         window.focused = probe;
         IRenderObject hovered = null;
-        MouseCursor cursor = null;
+        MouseCursor cursor = null, left = null;
+        probe.MouseLeave += _ => Task.FromResult(left = window.Cursor);
         new Thread(() =>
         {
             Gui.Xdo("mousemove 80 70");
             Gui.Xdo("type a");
-            window.Invoke(() =>
-            {
-                (hovered, cursor) = (window.HoveringControl, window.Cursor);
-                window.Close();
-            });
+            window.Invoke(() => (hovered, cursor) = (window.HoveringControl, window.Cursor));
+            Gui.Xdo("mousemove 150 20");
+            window.Invoke(window.Close);
         }).Start();
 
         window.Run();
 
         Assert.Same(probe, hovered);
         Assert.Same(MouseCursor.IBeam, cursor);
+        Assert.Same(MouseCursor.Default, left);
         Assert.Equal("a", probe.Text);
         Assert.Contains((Keys)'A', probe.Keys);
     }

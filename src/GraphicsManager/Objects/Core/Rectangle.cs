@@ -142,6 +142,7 @@ namespace GraphicsManager.Objects.Core
             }
 
             ElementBufferObject = GL.GenBuffer();
+            GL.BindVertexArray(ArrayObject);
             GL.BindBuffer(BufferTarget.ElementArrayBuffer, ElementBufferObject);
             GL.BufferData(BufferTarget.ElementArrayBuffer, Indexs.Length* sizeof(ushort), Indexs, Hint);
 

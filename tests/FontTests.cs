@@ -8,7 +8,7 @@ namespace GraphicsManager.Tests;
 public class FontTests
 {
     private static Stream Weights() => Gui.Zip(("DejaVuSans.ttf", "Fam-Regular.ttf"), ("DejaVuSans-Bold.ttf", "Fam-Bold.ttf"),
-        ("DejaVuSans-ExtraLight.ttf", "Fam-ExtraLight.ttf"), ("DejaVuSans-Oblique.ttf", "Fam-Italic.ttf"));
+        ("DejaVuSans-ExtraLight.ttf", "Fam-ExtraLight.ttf"), ("DejaVuSans-Oblique.ttf", "Fam-Italic.ttf"), ("DejaVuSans-BoldOblique.ttf", "Fam-BoldItalic.ttf"));
 
     [Fact]
     public void TakesEachFilesWeightAndItalicFromItsNameAndTheNearestWeight()
@@ -40,7 +40,7 @@ public class FontTests
         var family = FontFamily.LoadFontFamilyTask(Weights(), "OnDisk").Result;
 
         FontFamily.MemoryFont = true;
-        Assert.Equal(4, Directory.GetFiles(Path.Combine(dir, "GM_Familys", "OnDisk")).Length);
+        Assert.Equal(5, Directory.GetFiles(Path.Combine(dir, "GM_Familys", "OnDisk")).Length);
         Assert.False(Texture.GetChar(FontInteraction.Load(family), 'A').Bad);
     }
 
@@ -55,9 +55,32 @@ public class FontTests
         font.AddFamily(Gui.Family("Fallback"));
         var upright = font.CurrentFonts[1];
         font.Italic = true;
+        font.FontSize = FontSize.Black;
+        var solo = FontInteraction.Load(font.Families[0]);
+        solo.FontSize = FontSize.Bold;
+        solo.Italic = true;
 
         Assert.False(Texture.GetChar(mono, 'Ǆ').Bad);
         Assert.Same(upright, font.CurrentFonts[1]);
+        Assert.Equal(FontSize.Bold, font.FontSize);
+        Assert.Same(solo.CurrentFonts[0], font.CurrentFonts[0]);
+    }
+
+    [Fact]
+    public void LoadsAFolderOfFontsByTheirNamesAsFromAZip()
+    {
+        var dir = Directory.CreateTempSubdirectory().FullName;
+        foreach (var (file, name) in new[] { ("DejaVuSans.ttf", "Dv_Regular.ttf"), ("DejaVuSans-Bold.ttf", "Dv_Bold.ttf"), ("DejaVuSans-Oblique.ttf", "Dv_Italic.ttf") })
+            File.Copy(Path.Combine(Path.GetDirectoryName(Gui.Ttf)!, file), Path.Combine(dir, name));
+
+        var font = FontInteraction.Load(FontFamily.LoadFontFamily(dir, "Dv", "_").Result);
+        var repeat = Repeat.FontInteraction.Load(Repeat.FontFamily.LoadFontFamily(dir, "Dv", "_").Result);
+        font.FontSize = repeat.FontSize = FontSize.Black;
+        Assert.Equal((FontSize.Bold, FontSize.Bold), (font.FontSize, repeat.FontSize));
+        font.FontSize = repeat.FontSize = FontSize.Regular;
+        font.Italic = repeat.Italic = true;
+
+        Assert.True(font.Italic && repeat.Italic);
     }
 
     [Fact]
@@ -87,8 +110,10 @@ public class FontTests
         font.AddFamily(Repeat.FontFamily.LoadFontFamilyTask(Gui.Zip(("DejaVuSans.ttf", "B-Regular.ttf")), "B").Result);
         var upright = font.CurrentFonts[1];
         font.Italic = true;
+        font.FontSize = FontSize.Black;
 
         Assert.True(font.Italic);
+        Assert.Equal(FontSize.Bold, font.FontSize);
         Assert.Same(upright, font.CurrentFonts[1]);
     }
 

@@ -52,6 +52,8 @@ public class LabelTests
 
         Assert.True(Gui.Count(window, 40, 30, label.Size.X, label.Size.Y, Green) > 20);
         Assert.Equal(0, Gui.Count(window, 30, 20, 10, 30, Green) + Gui.Count(window, 40, 20, 30, 10, Green));
+        label.Color = new Color4(0, 0, 255, 255);
+        Assert.Equal(0, Gui.Count(window, 40, 30, label.Size.X, label.Size.Y, Green));
     }
 
     [Fact]

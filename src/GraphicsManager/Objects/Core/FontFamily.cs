@@ -134,9 +134,10 @@ public class FontFamily
 
     public static Task<FontFamily> LoadFontFamily(string Dir, string Family, string extra = "-")
     {
-        var fml = new FontFamily() { Family = Family };
-        AllFams.Add(fml);
-        return Task.FromResult(fml);
+        var zip = new MemoryStream();
+        ZipFile.CreateFromDirectory(Dir, zip);
+        zip.Position = 0;
+        return LoadFontFamilyTask(zip, Family, extra);
     }
 
     internal Dictionary<FontSize, Font> InternalFonts = new Dictionary<FontSize, Font>();

@@ -123,11 +123,9 @@ public class FontInteraction
             CurrentFonts = new Font[Families_.Count];
             for (int l = 0; l < Families_.Count; l++)
             {
-                if (Italic)
-                    Sgcl(Families_[l].InternalFontsi, value, out fs);
-                else
-                    Sgcl(Families_[l].InternalFonts, value, out fs);
-                CurrentFonts[l] = (Italic ? Families_[l].InternalFontsi[fs] : Families_[l].InternalFonts[fs]);
+                CurrentFonts[l] = Sgcl(Italic && Families_[l].InternalFontsi.Count > 0 ? Families_[l].InternalFontsi : Families_[l].InternalFonts, value, out FontSize w);
+                if (l == 0)
+                    fs = w;
             }
             if (ReloadUI != null)
                 ReloadUI();

@@ -12,7 +12,17 @@ using OpenTK.Windowing.Desktop;
 namespace GraphicsManager.Objects;
 
 public class Label : LabelBase {
-    public Color4 Color { get; set; } = new Color4(255, 255, 255, 255);
+    private Color4 color = new Color4(255, 255, 255, 255);
+    public Color4 Color
+    {
+        get => color;
+        set
+        {
+            color = value;
+            if (Parent != null && Loaded)
+                Parent.TryDraw();
+        }
+    }
     public static readonly Dictionary<IGLFWGraphicsContext, Shader> DefaultTextShader = new();
 
     public Label(FontFamily fontFamily) : base(fontFamily) {

@@ -150,9 +150,10 @@ namespace GraphicsManager.Objects.Core.Fonts
 
         public static Task<FontFamily> LoadFontFamily(string Dir, string Family, string extra = "-")
         {
-            var f = new FontFamily{Family = Family};
-            AllFams.Add(f);
-            return Task.FromResult(f);
+            var zip = new MemoryStream();
+            ZipFile.CreateFromDirectory(Dir, zip);
+            zip.Position = 0;
+            return LoadFontFamilyTask(zip, Family, extra);
         }
 
         private FontFamily() { }

@@ -128,8 +128,9 @@ namespace GraphicsManager.Objects.Core.Fonts
             set
             {
                 CurrentFonts = new Font[Families_.Count];
-                for (int j = 0; j < Families_.Count; j++)
-                    CurrentFonts[j] = (Italic ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
+                // backwards, so that fs keeps the weight picked for the first family
+                for (int j = Families_.Count - 1; j >= 0; j--)
+                    CurrentFonts[j] = (Italic && Families_[j].InternalFontsi.Count > 0 ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
 
                 ReloadUI?.Invoke();
             }

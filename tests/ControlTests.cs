@@ -67,6 +67,22 @@ public class ControlTests
     }
 
     [Fact]
+    public void AnAnchoredButtonsTextFollowsItWhenTheWindowResizes()
+    {
+        using var window = Gui.NewWindow(400, 300);
+        var button = new RoundedButton(Gui.Png(window), Gui.Family()) { Location = new(250, 200), Size = new(120, 40), Text = "Go", FontColor = new Color4(255, 0, 0, 255), Anchor = ObjectAnchor.Right | ObjectAnchor.Bottom };
+        window.Controls.Add(button);
+        window.DrawFrame();
+
+        window.SetWindowSize(new(500, 400));
+        window.DrawFrame();
+
+        Assert.Equal(new Vector2i(350, 300), button.Location);
+        Assert.True(Gui.Count(window, 350, 300, 120, 40, Red) > 5);
+        Assert.Equal(0, Gui.Count(window, 250, 200, 100, 100, Red));
+    }
+
+    [Fact]
     public void TexturedTextBoxTakesTypingOnceClicked()
     {
         using var window = Gui.NewWindow(300, 200);
@@ -112,6 +128,8 @@ public class ControlTests
 
         window.DrawFrame();
         int watermark = Gui.Count(window, 60, 20, 40, 40, Grey);
+        int height = new Label(Gui.Family()) { Text = "Type here" }.Size.Y, top = 20 + (40 - height) / 2;
+        Assert.InRange(Enumerable.Range(20, 40).First(y => Gui.Count(window, 20, y, 200, 1, Grey) > 0), top, top + 5);
         Assert.Equal((74, 163, 223), Gui.Pixel(window, 210, 40));
         box.Text = "iii";
         window.DrawFrame();
@@ -154,6 +172,33 @@ public class ControlTests
             Gui.OnLoop(window, () => { menu.HideContext(window); return 0; });
             Assert.False(menu.Visible);
         });
+    }
+
+    [Fact]
+    public void BetterContextMenuItemsTakeItsSizeOnAnAxisItDoesNotAutoSize()
+    {
+        using var window = Gui.NewWindow(300, 200);
+        var wide = new BetterContextMenu { AutoSizeWidth = false, Size = new(150, 0), Margins = new(0, 5, 0, 5) };
+        var line = new Rectangle { Size = new(0, 26) };
+        wide.AddOption(line);
+        var menu = new BetterContextMenu { AutoSizeHeight = false, Size = new(150, 90) };
+        var options = new[] { new Rectangle { Size = new(100, 30) }, new Rectangle { Size = new(100, 30) } };
+        var clicked = new List<Rectangle>();
+        foreach (var option in options)
+        {
+            menu.AddOption(option);
+            option.Clicked += o => { clicked.Add(option); return Task.CompletedTask; };
+        }
+
+        Gui.Run(window, () =>
+        {
+            Gui.Xdo("mousemove 40 30");
+            Gui.OnLoop(window, () => { menu.ShowContext(window); return 0; });
+            Gui.Xdo("mousemove 60 75 click 1");
+        });
+
+        Assert.Equal(new Vector2i(140, 26), line.Size);
+        Assert.Equal([options[1]], clicked);
     }
 
     [Fact]

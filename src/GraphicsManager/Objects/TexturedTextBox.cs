@@ -170,12 +170,14 @@ public class TexturedTextBox : Rectangle
         }
     }
 
+    public override void SetLocation(int x, int y) => Location = new Vector2i(x, y);
+
     public override Vector2i Location
     {
         get => base.Location;
         set
         {
-            base.Location = value;
+            base.SetLocation(value.X, value.Y);
             if (_watermark.Visible && !string.IsNullOrEmpty(_watermark.Text))
             {
                 

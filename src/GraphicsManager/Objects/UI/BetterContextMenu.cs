@@ -112,8 +112,8 @@ public class BetterContextMenu : UserControl {
     }
 
     public void AddOption(IRenderObject obj) {
-        int w = fl.Size.X;
-        int h = fl.Size.Y;
+        int w = AutoSizeWidth ? fl.Size.X : Size.X - mg.Y - mg.W;
+        int h = AutoSizeHeight ? fl.Size.Y : Size.Y - mg.X - mg.Z;
         if (AutoSizeWidth && obj.Size.X > fl.Size.X) {
             Size = new Vector2i(obj.Size.X + mg.Y + mg.W, Size.Y);
             w = obj.Size.X;

@@ -25,22 +25,16 @@ public class RoundedButton : Rectangle {
         set => _label.Text = value;
     }
 
-    public override Vector2i Size {
-        get => base.Size;
-        set {
-            base.Size = value;
-            _label.Location = new Vector2i((Location.X + ((value.X / 2) - (_label.Size.X / 2))),
-                                           (Location.Y + ((value.Y / 2) - (_label.Size.Y / 2))));
-        }
+    public override void SetSize(int w, int h, bool UpdateOpenGLCords = true, bool TrigerSizeEvent = true, bool TrigerParentSizeEvent = true, bool TryDraw = true, bool UpdateDistance = false) {
+        base.SetSize(w, h, UpdateOpenGLCords, TrigerSizeEvent, TrigerParentSizeEvent, TryDraw, UpdateDistance);
+        _label.Location = new Vector2i((Location.X + ((w / 2) - (_label.Size.X / 2))),
+                                       (Location.Y + ((h / 2) - (_label.Size.Y / 2))));
     }
 
-    public override Vector2i Location {
-        get => base.Location;
-        set {
-            base.Location = value;
-            _label.Location = new Vector2i((value.X + ((Size.X / 2) - (_label.Size.X / 2))),
-                                           (value.Y + ((Size.Y / 2) - (_label.Size.Y / 2))));
-        }
+    public override void SetLocation(int x, int y) {
+        base.SetLocation(x, y);
+        _label.Location = new Vector2i((x + ((Size.X / 2) - (_label.Size.X / 2))),
+                                       (y + ((Size.Y / 2) - (_label.Size.Y / 2))));
     }
 
     public Color4 FontColor {

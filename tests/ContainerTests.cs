@@ -105,11 +105,12 @@ public class ContainerTests
         Assert.Equal(100, b.Size.X);
         Assert.NotEqual(100, label.Size.X);
         flow.Controls.Insert(1, c);
-        Assert.Equal([0, 25, 35, 65], new[] { a.Location.Y, c.Location.Y, b.Location.Y, label.Location.Y });
+        Assert.Equal([0, 25, 40, 75], new[] { a.Location.Y, c.Location.Y, b.Location.Y, label.Location.Y });
         b.Size = new(100, 40);
-        Assert.Equal(75, label.Location.Y);
+        Assert.Equal(85, label.Location.Y);
         flow.Controls.Remove(a);
-        Assert.Equal([0, 10], new[] { c.Location.Y, b.Location.Y });
+        Assert.Equal([0, 15, 60], new[] { c.Location.Y, b.Location.Y, label.Location.Y });
+        Assert.Equal((0u, (uint)(60 + label.Size.Y)), (flow.ScrollValue, flow.ScrollSum));
         flow.Controls.Add(d);
         flow.Controls.Remove(d);
         Assert.Equal(3, flow.Controls.Length);
@@ -119,7 +120,7 @@ public class ContainerTests
     public void TheMouseWheelScrollsAFlowLayoutWithinItsContent()
     {
         using var window = Gui.NewWindow();
-        var flow = new FlowLayout { Size = new(100, 100), HScrollPixels = 30 };
+        var flow = new FlowLayout { Size = new(100, 100), HScrollPixels = 30, SpaceBetweenObjects = 5 };
         var items = Enumerable.Range(0, 5).Select(_ => Rect(0, 40)).ToArray();
         foreach (var r in items)
             flow.Controls.Add(r);
@@ -133,7 +134,7 @@ public class ContainerTests
             Assert.True(Gui.Until(() => flow.ScrollValue == 30));
             Assert.Equal(-30, items[0].Location.Y);
             Gui.Xdo("click --repeat 3 --delay 300 5");
-            Assert.True(Gui.Until(() => flow.ScrollValue == 100));
+            Assert.True(Gui.Until(() => flow.ScrollValue == 120));
             Gui.Xdo("click --repeat 4 --delay 300 4");
             Assert.True(Gui.Until(() => flow.ScrollValue == 0));
             Gui.OnLoop(window, () => { flow.ScrollToBottom(); return 0; });
@@ -142,7 +143,7 @@ public class ContainerTests
             Assert.Equal(0, items[0].Location.Y);
         });
 
-        Assert.Contains(100u, updates);
+        Assert.Contains(120u, updates);
     }
 
     [Fact]
@@ -163,13 +164,38 @@ public class ContainerTests
             Assert.Equal((0, 139, 139), Gui.OnLoop(window, () => Gui.Pixel(window, 12, 12)));
             Assert.False(second.Visible);
             var tab = tabs.SubHitBoxes[1];
+            Assert.Equal((40, 40, 40), Gui.OnLoop(window, () => Gui.Pixel(window, tab.Location.X + 2, tab.Location.Y + 2)));
             Gui.Xdo($"mousemove {tab.Location.X + 3} {tab.Location.Y + 3} click 1");
             Assert.Equal(1u, tabs.PageIndex);
             Assert.Equal((0, 255, 0), Gui.OnLoop(window, () => { window.DrawFrame(); return Gui.Pixel(window, 150, 150); }));
             Assert.Equal((40, 40, 40), Gui.OnLoop(window, () => Gui.Pixel(window, 12, 12)));
             Assert.Equal((0, 139, 139), Gui.OnLoop(window, () => Gui.Pixel(window, tab.Location.X + 2, tab.Location.Y + 2)));
+            Gui.OnLoop(window, () => { tabs.AddPage("Three", new UserControl()); window.DrawFrame(); return 0; });
+            var third = tabs.SubHitBoxes[2];
+            Assert.Equal((40, 40, 40), Gui.OnLoop(window, () => Gui.Pixel(window, third.Location.X + 2, third.Location.Y + 2)));
             Gui.OnLoop(window, () => tabs.Visible = false);
             Assert.False(first.Visible || second.Visible);
+        });
+    }
+
+    [Fact]
+    public void ATabControlDrawsAScrolledPageInsideItsOwnBox()
+    {
+        using var window = Gui.NewWindow(300, 200);
+        window.BackgroundColor = new Color4(0, 0, 0, 255);
+        var tabs = new TabControl(null, FontInteraction.Load(Gui.Family())) { Location = new(20, 30), Size = new(260, 160) };
+        var page = new FlowLayout { BackgroundColor = Green, HScrollPixels = 30 };
+        for (int i = 0; i < 4; i++)
+            page.Controls.Add(Rect(0, 100, Blue));
+        tabs.AddPage("One", page);
+        window.Controls.Add(tabs);
+
+        Gui.Run(window, () =>
+        {
+            int top = 30 + page.Location.Y;
+            Gui.Xdo($"mousemove 150 {top + 20} click 5");
+            Assert.True(Gui.Until(() => page.ScrollValue == 30));
+            Assert.Equal(0, Gui.OnLoop(window, () => { window.DrawFrame(); return Gui.Count(window, 20, top - 30, 260, 30, p => p.B > 200 && p.R < 50); }));
         });
     }
 
@@ -196,6 +222,8 @@ public class ContainerTests
         bar.ProgressValue = 500;
         Assert.Equal(100ul, bar.ProgressValue);
         Assert.Equal(100, bar.Controls[0].Size.X);
+        bar.Location = new(10, 100);
+        Assert.Equal(new Vector2i(5, 5), bar.Controls[0].Location);
     }
 
     [Fact]
@@ -228,5 +256,7 @@ public class ContainerTests
         Assert.Equal(200, bar.GetInternalocation(4));
         bar.DisallowAboveMax = true;
         Assert.Equal(100, bar.GetInternalocation(4));
+        bar.Location = new(10, 100);
+        Assert.Equal(new Vector2i(5, 5), bar.Controls[0].Location);
     }
 }

@@ -45,7 +45,7 @@ namespace GraphicsManager.Objects
                 bx = Buttonts[tab - 1].Location.X;
                 bw = Buttonts[tab - 1].Size.X;
             }
-            var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor };
+            var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor, BackgroundColor = BorderColor };
             Buttonts.Add(btn);
             if (tab == PageIndex)
             {
@@ -54,6 +54,8 @@ namespace GraphicsManager.Objects
             btn.Clicked += TmpOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
             AddTabHitBox(btn);
+            if (Loaded)
+                btn.LoadToParent(this, Window);
             page.Anchor = ObjectAnchor.All;
             page.Location = new Vector2i(Border, btn.Location.Y + btn.Size.Y + TabSpace);
             page.Size = new Vector2i((Size.X - Border - Border), Size.Y - page.Location.Y - Border);
@@ -72,7 +74,7 @@ namespace GraphicsManager.Objects
                 bx = Buttonts[tab - 1].Location.X;
                 bw = Buttonts[tab - 1].Size.X;
             }
-            var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor, Anchor = ObjectAnchor.Left | ObjectAnchor.Top };
+            var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor, BackgroundColor = BorderColor, Anchor = ObjectAnchor.Left | ObjectAnchor.Top };
             Buttonts.Add(btn);
             if (tab == PageIndex)
             {
@@ -81,6 +83,8 @@ namespace GraphicsManager.Objects
             btn.Clicked += TmpOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
             AddTabHitBox(btn);
+            if (Loaded)
+                btn.LoadToParent(this, Window);
             page.Anchor = ObjectAnchor.All;
             page.Location = new Vector2i(Border, btn.Location.Y + btn.Size.Y + TabSpace);
             page.Size = new Vector2i((Size.X - Border - Border), Size.Y - page.Location.Y - Border);
@@ -257,10 +261,10 @@ namespace GraphicsManager.Objects
                     return;
                 if (!Controls[PageIndex].Loaded)
                     return;
-                Controls[PageIndex].Draw(x, y, sx, sy, sw, sh);
+                Controls[PageIndex].Draw(LastX, LastY, LastSX, LastSY, LastSW, LastSH);
                 for (int i = 0; i < Buttonts.Length; i++)
                 {
-                    Buttonts[i].Draw(x, y, sx, sy, sw, sh);
+                    Buttonts[i].Draw(LastX, LastY, LastSX, LastSY, LastSW, LastSH);
                 }
             }
         }

@@ -77,8 +77,6 @@ public class ProgressBar : ParentBase
         get => base.Location;
         set
         {
-            var diff = value - base.Location;
-            ProgresRct.Location -= diff;
             base.Location = value;
         }
     }

@@ -120,7 +120,7 @@ public class FlowLayout : ParentBase, IFlow {
         BlockDraw = true;
         int i = Controls.IndexOf(Control);
         if (i < Controls.Length - 1) {
-            int t = Control.Location.Y + Control.Size.Y - Controls[i + 1].Location.Y;
+            int t = Control.Location.Y + Control.Size.Y + SpaceBetweenObjects - Controls[i + 1].Location.Y;
             Vector2i v = new Vector2i(0, t);
 
             for (int j = i + 1; j < Controls.Length; j++) {
@@ -144,28 +144,30 @@ public class FlowLayout : ParentBase, IFlow {
         }
 
         bool foundstart = false;
+        ScrollSum = (uint)(Controls[0].Size.Y + SpaceBetweenObjects);
         for (int i = 1; i < Controls.Length; i++) {
-            Controls[i].Location = new Vector2i(0, Controls[i - 1].Location.Y + Controls[i - 1].Size.Y);
+            Controls[i].Location = new Vector2i(0, Controls[i - 1].Location.Y + Controls[i - 1].Size.Y + SpaceBetweenObjects);
             if (Controls[i].Location.Y >= 0 && !foundstart) {
                 foundstart = true;
                 ScrollValueBackEnd = ScrollSum - (uint)Controls[i].Location.Y;
             }
 
-            ScrollSum += (uint)Controls[i].Size.Y;
+            ScrollSum += (uint)(Controls[i].Size.Y + SpaceBetweenObjects);
         }
 
+        ScrollSum -= (uint)SpaceBetweenObjects;
         return Task.CompletedTask;
     }
 
     private Task ControlsOnControlAdded(int index, IRenderObject arg) {
-        ScrollSum += (uint)arg.Size.Y;
+        ScrollSum += (uint)(arg.Size.Y + (Controls.Length > 0 ? SpaceBetweenObjects : 0));
         if (Controls.Length > 0) {
             if (index < Controls.Length) {
                 arg.Location = Controls[index].Location;
-                Controls[index].Location = new Vector2i(arg.Location.X, Controls[index].Location.Y + arg.Size.Y);
+                Controls[index].Location = new Vector2i(arg.Location.X, Controls[index].Location.Y + arg.Size.Y + SpaceBetweenObjects);
 
                 for (int i = index + 1; i < Controls.Length; i++) {
-                    Controls[i].Location = new Vector2i(0, Controls[i - 1].Location.Y + Controls[i - 1].Size.Y);
+                    Controls[i].Location = new Vector2i(0, Controls[i - 1].Location.Y + Controls[i - 1].Size.Y + SpaceBetweenObjects);
                 }
             } else {
                 arg.Location = new Vector2i(0, Controls[Controls.Length - 1].Location.Y + Controls[Controls.Length - 1].Size.Y + SpaceBetweenObjects);

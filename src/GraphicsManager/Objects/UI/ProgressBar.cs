@@ -61,8 +61,6 @@ public partial class ProgressBar<TNumber> : ParentBase where TNumber : INumber<T
     public override Vector2i Location {
         get => base.Location;
         set {
-            Vector2i r = value - base.Location;
-            ProgresRct.Location -= r;
             base.Location = value;
         }
     }

@@ -364,8 +364,8 @@ namespace GraphicsManager{
 				}
 				
 				FrameP1();
-				if(!IsLoaded){
-					IsLoaded = true;
+				if(!loaded){
+					loaded = true;
 					WindowLoaded?.Invoke(this);
 				}
 				if(LastFrameIsResize){
@@ -382,7 +382,7 @@ namespace GraphicsManager{
             public int FPS { get; set; }
 
 			public event Func<FPSWindow,Task> WindowLoaded;
-			bool IsLoaded;
+			bool loaded;
 			
 			void WhenMouseMove(MouseMoveEventArgs obj){
 				HoverCheck(obj);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -138,7 +139,7 @@ namespace GraphicsManager{
 						os = Size;
 
 						WindowBorder = WindowBorder.Hidden;
-						Location = new Vector2i(4090,0);
+						ClientRectangle = Monitors.GetMonitors()[0].ClientArea;
 						
 						fs =  true;
 					}else{
@@ -218,7 +219,7 @@ namespace GraphicsManager{
 							h = Bottom ? CS.Y - Controls[i].Distance.Y - y : Controls[i].Size.Y;
 						}
 
-						if(Controls[i].Size.X != w && Controls[i].Size.Y != h)doSizeCheck = true;
+						if(Controls[i].Size.X != w || Controls[i].Size.Y != h)doSizeCheck = true;
 
 
 						Controls[i].SetSize(w,h);
@@ -337,6 +338,8 @@ namespace GraphicsManager{
 			}
 
 			protected override void OnClosing(System.ComponentModel.CancelEventArgs e){
+				base.OnClosing(e);
+				if(e.Cancel)return;
 				Context.MakeCurrent();
 				GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
 				GL.BindVertexArray(0);
@@ -345,7 +348,6 @@ namespace GraphicsManager{
 				for(int i = 0;i < Controls.Length;i++){
 					Controls[i].Clean();
 				}
-				base.OnClosing(e);
 			}
 
 			public void SetWindowSize(Vector2i s){
@@ -360,7 +362,7 @@ namespace GraphicsManager{
 			protected override void OnRenderFrame(FrameEventArgs args){
 				if(invokes.Any())
 				for(int i = 0, count = invokes.Count; i < count;i++){
-					invokes.Dequeue()();
+					invokes.TryDequeue(out var a);a();
 				}
 				
 				FrameP1();
@@ -488,7 +490,7 @@ namespace GraphicsManager{
 			}
 
 			public virtual void CheckParent(IParent p){
-				for(int i = p.Controls.Length - 1;i > 0;i--){
+				for(int i = p.Controls.Length - 1;i >= 0;i--){
 					CheckParent(p,p.Controls[i],i-1,new Vector2i(0));
 					if(p.Controls[i] is IParent p2){
 						CheckParent(p2);
@@ -507,7 +509,7 @@ namespace GraphicsManager{
 			public int LastSY { get; }
 			public int LastSW {get;set;}
 			public int LastSH {get;set;}
-			Queue<Action> invokes = new Queue<Action>();
+			ConcurrentQueue<Action> invokes = new ConcurrentQueue<Action>();
 			public void Invoke(Action A){
 				invokes.Enqueue(A);
 			}

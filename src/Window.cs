@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -216,7 +217,7 @@ namespace GraphicsManager
                         y = t ? Controls[c].Location.Y : CS.Y - Controls[c].Distance.Y - Controls[c].Size.Y;
                         sy = b ? CS.Y - Controls[c].Distance.Y - y : Controls[c].Size.Y;
                     }
-                    if (Controls[c].Size.X != sx && Controls[c].Size.Y != sy)
+                    if (Controls[c].Size.X != sx || Controls[c].Size.Y != sy)
                     {
                         sizeupdate = true;
                     }
@@ -309,7 +310,7 @@ namespace GraphicsManager
 
         public virtual void CheckParent(IParent p)
         {
-            for (int i = p.Controls.Length - 1; i > 0; i--)
+            for (int i = p.Controls.Length - 1; i >= 0; i--)
             {
                 CheckParent(p, p.Controls[i], i - 1, new Vector2i());
                 if (p.Controls[i] is IParent pp)
@@ -409,7 +410,7 @@ namespace GraphicsManager
                     loc = Location;
                     os = Size;
                     WindowBorder = WindowBorder.Hidden;
-                    Location = new Vector2i(4090, 0);
+                    ClientRectangle = Monitors.GetMonitors()[0].ClientArea;
 
 
                     fs = true;
@@ -464,6 +465,9 @@ namespace GraphicsManager
 
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
+            base.OnClosing(e);
+            if (e.Cancel)
+                return;
             Context.MakeCurrent();
             GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
             GL.BindVertexArray(0);
@@ -472,7 +476,6 @@ namespace GraphicsManager
             {
                 Controls[c].Clean();
             }
-            base.OnClosing(e);
         }
         public Rendertype Rendertype { get; set; } = Rendertype.ControlUpdates;
         public bool CanControleUpdate { get; private set; } = true;
@@ -481,7 +484,7 @@ namespace GraphicsManager
 
         public void ProcessEvent()
         {
-            ProcessEvents(10);
+            ProcessEvents(0.01);
         }
 
         /// <summary>
@@ -503,9 +506,10 @@ namespace GraphicsManager
                     foreach (var window in Windows)
                         window.ProcessEvent();
                 if(invokes.Any())
-                    for (int i = 0; i < invokes.Count; i++)
+                    for (int i = 0, count = invokes.Count; i < count; i++)
                     {
-                        invokes.Dequeue().Invoke();
+                        invokes.TryDequeue(out System.Action a);
+                        a.Invoke();
                     }
                 Thread.Sleep(8);
             }
@@ -659,7 +663,7 @@ namespace GraphicsManager
         private int initthread;
         public bool InvokeRequired => initthread != Thread.CurrentThread.ManagedThreadId;
 
-        private Queue<System.Action> invokes = new Queue<System.Action>();
+        private ConcurrentQueue<System.Action> invokes = new ConcurrentQueue<System.Action>();
 
         public void Invoke(System.Action A)
         {

@@ -3,6 +3,7 @@ using GraphicsManager.Interfaces;
 using GraphicsManager.Objects;
 using GraphicsManager.Objects.Core;
 using OpenTK.Mathematics;
+using OpenTK.Windowing.Desktop;
 using OpenTK.Windowing.GraphicsLibraryFramework;
 using Xunit;
 
@@ -60,6 +61,27 @@ public class ContainerTests
         Assert.Equal(new Vector2i(280, 230), panel.Size);
         Assert.Equal(new Vector2i(250, 200), corner.Location);
         Assert.Equal(new Vector2i(200, 20), fill.Size);
+    }
+
+    [Fact]
+    public void AWidthLockedContainerLaysOutItsChildrenWhenOnlyTheHeightChanges()
+    {
+        using var window = Gui.NewWindow(200, 150);
+        using var fps = new FPSWindow(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) });
+        foreach (var (w, resize) in new (IWindow, Action)[] { (window, () => window.SetWindowSize(new(200, 250))), (fps, () => fps.SetWindowSize(new(200, 250))) })
+        {
+            var panel = new UserControl { Location = new(50, 10), Size = new(100, 130), Anchor = ObjectAnchor.Top | ObjectAnchor.Bottom | ObjectAnchor.PreventWidthChange };
+            var corner = new Rectangle { Location = new(10, 100), Size = new(20, 20), Anchor = ObjectAnchor.Left | ObjectAnchor.Bottom };
+            panel.Controls.Add(corner);
+            w.Controls.Add(panel);
+            GLFW.PollEvents();
+            w.ParentResize();
+
+            resize();
+
+            Assert.Equal(new Vector2i(100, 230), panel.Size);
+            Assert.Equal(new Vector2i(10, 200), corner.Location);
+        }
     }
 
     [Fact]

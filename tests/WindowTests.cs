@@ -138,11 +138,12 @@ public class WindowTests
             Gui.Xdo("mousemove 20 20");
             Gui.Xdo("key F11");
             Assert.Equal(WindowBorder.Hidden, Gui.OnLoop(window, () => window.WindowBorder));
-            Assert.Equal(new Vector2i(4090, 0), Gui.OnLoop(window, () => window.Location));
-            Gui.Xdo("mousemove 4100 10");
+            Assert.Equal(new Vector2i(0, 0), Gui.OnLoop(window, () => window.Location));
+            Assert.Equal(new Vector2i(1280, 1024), Gui.OnLoop(window, () => window.CS));
             Gui.Xdo("key F11");
             Assert.Equal(WindowBorder.Resizable, Gui.OnLoop(window, () => window.WindowBorder));
             Assert.Equal(new Vector2i(0, 0), Gui.OnLoop(window, () => window.Location));
+            Assert.Equal(new Vector2i(200, 150), Gui.OnLoop(window, () => window.CS));
         });
     }
 
@@ -216,6 +217,77 @@ public class WindowTests
     }
 
     [Fact]
+    public void InvokeFromOtherThreadsRunsEveryActionOnTheLoopPromptly()
+    {
+        using var window = Gui.NewWindow();
+        using var child = Gui.NewWindow();
+        window.Windows.Add(child);
+        using var fps = new FPSWindow(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) });
+        int ran = 0, fpsRan = 0;
+        void Flood(IWindow w, Action a) => Parallel.For(0, 4, _ => { for (int i = 0; i < 20000; i++) w.Invoke(a); });
+
+        Gui.Run(window, () =>
+        {
+            Flood(window, () => ran++);
+            Assert.True(Gui.Until(() => Gui.OnLoop(window, () => ran) == 80000));
+        });
+        var feed = Task.Run(() =>
+        {
+            try { Flood(fps, () => fpsRan++); }
+            finally { fps.Invoke(fps.Close); }
+        });
+        fps.Run();
+
+        feed.Wait();
+        Assert.Equal(80000, fpsRan);
+    }
+
+    [Fact]
+    public void AClosingHandlerThatCancelsKeepsTheWindowAndItsControls()
+    {
+        using var window = new Staying(new NativeWindowSettings { Size = new(200, 150) });
+        using var fps = new StayingFPS(new GameWindowSettings(), new NativeWindowSettings { Size = new(200, 150) });
+        var label = new Label(Gui.Family()) { Text = "x" };
+        var fpsLabel = new Label(Gui.Family()) { Text = "x" };
+        window.Controls.Add(label);
+        fps.Controls.Add(fpsLabel);
+        window.DrawFrame();
+        fps.ParentResize();
+
+        window.Close();
+        fps.Close();
+
+        Assert.True(label.Loaded && fpsLabel.Loaded);
+        Assert.False(window.IsExiting || fps.IsExiting);
+    }
+
+    private class Staying(NativeWindowSettings s) : Window(s)
+    {
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e) { e.Cancel = true; base.OnClosing(e); }
+    }
+
+    private class StayingFPS(GameWindowSettings g, NativeWindowSettings s) : FPSWindow(g, s)
+    {
+        protected override void OnClosing(System.ComponentModel.CancelEventArgs e) { e.Cancel = true; base.OnClosing(e); }
+    }
+
+    [Fact]
+    public void ARectangleHandedToAnotherWindowIsDrawnThere()
+    {
+        using var first = Gui.NewWindow();
+        using var second = Gui.NewWindow();
+        var rect = new Rectangle { Location = new(20, 20), Size = new(30, 30), BackgroundColor = Red };
+        first.Controls.Add(rect);
+        first.DrawFrame();
+
+        rect.TransferOwners(second, second);
+        second.DrawFrame();
+
+        Assert.Equal((255, 0, 0), Gui.Pixel(second, 25, 25));
+        Assert.Equal(0, first.Controls.Length);
+    }
+
+    [Fact]
     public void AControlCoveredByAnOpaqueOneIsNotVisible()
     {
         using var window = Gui.NewWindow();
@@ -235,15 +307,19 @@ public class WindowTests
     [Fact]
     public void DrawsTexturesUprightWhereTheirLocationsSayInEveryDisplay()
     {
-        using var window = Gui.NewWindow(420);
+        using var window = Gui.NewWindow(520);
         window.BackgroundColor = new Color4(0, 0, 0, 255);
-        var displays = new[] { TextureDisplay.Clamped, TextureDisplay.HorizontalCenter, TextureDisplay.Center, TextureDisplay.ProgressHorizontalCenter };
-        for (int i = 0; i < 4; i++)
+        var displays = new[] { TextureDisplay.Clamped, TextureDisplay.HorizontalCenter, TextureDisplay.Center, TextureDisplay.ProgressHorizontalCenter, TextureDisplay.TextureHorizontalCenter };
+        for (int i = 0; i < 5; i++)
             window.Controls.Add(new Rectangle(Gui.Png(window, "updown.png")) { Location = new(10 + 100 * i, 30), Size = new(90, 60), TextureDisplay = displays[i] });
+        window.DrawFrame();
+        // a display set on a loaded rectangle uploads its own indices, and Clamped its own again
+        ((Rectangle)window.Controls[0]).TextureDisplay = TextureDisplay.HorizontalCenter;
+        ((Rectangle)window.Controls[1]).TextureDisplay = TextureDisplay.Clamped;
 
         window.DrawFrame();
 
-        for (int x = 10; x < 400; x += 100)
+        for (int x = 10; x < 500; x += 100)
         {
             Assert.Equal((255, 0, 0), Gui.Pixel(window, x + 45, 33));
             Assert.Equal((0, 0, 255), Gui.Pixel(window, x + 45, 86));

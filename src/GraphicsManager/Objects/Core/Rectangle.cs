@@ -112,6 +112,8 @@ namespace GraphicsManager.Objects.Core
             GL.DeleteBuffer(BufferObject);
             GL.DeleteBuffer(ElementBufferObject);
             GL.DeleteVertexArray(ArrayObject);
+            if (Window != null) Window.MouseDown -= WindowOnMouseDown;
+            Loaded = false;
         }
         public override void LoadToParent(IParent Parent, IWindow Window)
         {
@@ -160,6 +162,7 @@ namespace GraphicsManager.Objects.Core
             if (Parent != null)
             {
                 Parent.Controls._internal.Remove(this);
+                Clean();
                 this.Window = w;
                 Parent = p;
             }
@@ -186,11 +189,13 @@ namespace GraphicsManager.Objects.Core
         }
         ~Rectangle()
         {
-            GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
-            GL.DeleteBuffer(BufferObject);
-            GL.DeleteBuffer(ElementBufferObject);
-            GL.DeleteVertexArray(ArrayObject);
-
+            if (Loaded) Window.Invoke(() =>
+            {
+                GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
+                GL.DeleteBuffer(BufferObject);
+                GL.DeleteBuffer(ElementBufferObject);
+                GL.DeleteVertexArray(ArrayObject);
+            });
         }
         protected virtual void SetPoints(float[] Points)
         {
@@ -282,6 +287,7 @@ namespace GraphicsManager.Objects.Core
                 switch (value)
                 {
                     case TextureDisplay.Clamped:
+                        Indexs = [0, 1, 3, 1, 2, 3];
                         SetPoints([
                             saf.X, laf.Y, Textures[0].MaxText.X, Textures[0].MaxText.Y,
                             saf.X, saf.Y, Textures[0].MaxText.X, 0,
@@ -292,6 +298,14 @@ namespace GraphicsManager.Objects.Core
                     case TextureDisplay.TextureHorizontalCenter:
                     case TextureDisplay.ProgressHorizontalCenter:
                     case TextureDisplay.HorizontalCenter:
+                        Indexs = [
+                            0, 1, 4,
+                            1, 4, 5,
+                            4, 5, 6,
+                            4, 6, 7,
+                            3, 6, 7,
+                            2, 3, 6
+                            ];
                         if (Window != null)
                         {
                             buff = Window.IntToWindow(Size.Y, false)+1;
@@ -307,15 +321,6 @@ namespace GraphicsManager.Objects.Core
                             laf.X+buff, saf.Y, textCut, 0,
                             laf.X+buff, laf.Y, textCut, Textures[0].MaxText.Y
                         ]);
-                        Indexs = [
-                            0, 1, 4,
-                            1, 4, 5,
-                            4, 5, 6,
-                            4, 6, 7,
-                            3, 6, 7,
-                            2, 3, 6
-                            ];
-                        
                         break;
                     case TextureDisplay.Center:
                         textCut = Textures[0].RawSize.Value.X / 3f;
@@ -331,28 +336,6 @@ namespace GraphicsManager.Objects.Core
                                 buff = (Window.IntToWindow(Size.X, false) + 1) / 3f;
                             }
                         }
-                        SetPoints([
-                        saf.X, laf.Y, Textures[0].MaxText.X, Textures[0].MaxText.Y,
-                        saf.X, saf.Y, Textures[0].MaxText.X, 0,
-                        laf.X, saf.Y, 0, 0,
-                        laf.X, laf.Y, 0, Textures[0].MaxText.Y,
-
-                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
-                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
-                        laf.X + buff, saf.Y, textCut, 0,
-                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y,
-
-                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
-                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
-                        laf.X + buff, saf.Y, textCut, 0,
-                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y,
-
-                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
-                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
-                        laf.X + buff, saf.Y, textCut, 0,
-                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y
-                        ]);
-
                         Indexs = [
                         //MID TOP
                         0, 4, 11,
@@ -383,6 +366,27 @@ namespace GraphicsManager.Objects.Core
                         7, 8 ,14
                         
                         ];
+                        SetPoints([
+                        saf.X, laf.Y, Textures[0].MaxText.X, Textures[0].MaxText.Y,
+                        saf.X, saf.Y, Textures[0].MaxText.X, 0,
+                        laf.X, saf.Y, 0, 0,
+                        laf.X, laf.Y, 0, Textures[0].MaxText.Y,
+
+                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
+                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
+                        laf.X + buff, saf.Y, textCut, 0,
+                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y,
+
+                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
+                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
+                        laf.X + buff, saf.Y, textCut, 0,
+                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y,
+
+                        saf.X - buff, laf.Y, Textures[0].MaxText.X - textCut, Textures[0].MaxText.Y,
+                        saf.X - buff, saf.Y, Textures[0].MaxText.X - textCut, 0,
+                        laf.X + buff, saf.Y, textCut, 0,
+                        laf.X + buff, laf.Y, textCut, Textures[0].MaxText.Y
+                        ]);
                         break;
                 }
                 if (Parent != null) Parent.TryDraw(0);
@@ -410,6 +414,7 @@ namespace GraphicsManager.Objects.Core
                 {
                 case TextureDisplay.Clamped: temp = new float[16]; break;
                 case TextureDisplay.HorizontalCenter:
+                case TextureDisplay.TextureHorizontalCenter:
                 case TextureDisplay.ProgressHorizontalCenter: temp = new float[32]; break;
 
                 case TextureDisplay.Center: temp = new float[64]; break;
@@ -451,6 +456,7 @@ namespace GraphicsManager.Objects.Core
                         }
                         textCut = Textures[0].MaxText.X/3f;
                     }
+                    if (TextureDisplay == TextureDisplay.TextureHorizontalCenter) buff = Window.IntToWindow(Textures[0].RawSize.Value.Y, false);
                     switch (TextureDisplay)
                     {
                         case TextureDisplay.Clamped:
@@ -460,6 +466,7 @@ namespace GraphicsManager.Objects.Core
                             temp[15] = Textures[0].MaxText.Y;
                             break;
                         case TextureDisplay.HorizontalCenter:
+                        case TextureDisplay.TextureHorizontalCenter:
                             temp[2] = Textures[0].MaxText.X;
                             temp[3] = Textures[0].MaxText.Y;
                             temp[6] = Textures[0].MaxText.X;

@@ -32,6 +32,39 @@ public class FontTests
     }
 
     [Fact]
+    public void AFolderOrAFileWithoutExtensionInTheZipIsPassedOver()
+    {
+        static Stream WithOthers()
+        {
+            var zip = Gui.Zip(("DejaVuSans.ttf", "Fam-Regular.ttf"));
+            using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Update, true))
+            {
+                archive.CreateEntry("extra/");
+                archive.CreateEntry("LICENSE");
+            }
+            zip.Position = 0;
+            return zip;
+        }
+
+        Assert.False(Texture.GetChar(FontInteraction.Load(FontFamily.LoadFontFamily(WithOthers(), "Others")), 'A').Bad);
+        Assert.NotNull(Repeat.FontInteraction.Load(Repeat.FontFamily.LoadFontFamily(WithOthers(), "Others")).CurrentFonts[0]);
+    }
+
+    [Fact]
+    public void AFamilyAddedToACloneIsNotAddedToTheOriginal()
+    {
+        var font = FontInteraction.Load(FontFamily.LoadFontFamily(Weights(), "Fam"));
+        var repeat = Repeat.FontInteraction.Load(Repeat.FontFamily.LoadFontFamily(Weights(), "Fam"));
+
+        font.Clone().AddFamily(Gui.Family("Other"));
+        repeat.Clone().AddFamily(Repeat.FontFamily.LoadFontFamily(Gui.Zip(("DejaVuSans.ttf", "B-Regular.ttf")), "B"));
+        font.Italic = repeat.Italic = true;
+
+        Assert.Equal((1, 1), (font.Families.Count, repeat.Families.Count));
+        Assert.True(font.Italic && repeat.Italic);
+    }
+
+    [Fact]
     public void WithoutMemoryFontTheFilesGoUnderFontPath()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;

@@ -26,6 +26,7 @@ namespace GraphicsManager{
 		Process proc;
 			if ((proc = Process.Start(processInfo)) != null)
 			{
+                using var _ = proc;
                 var ResultString = proc.StandardOutput.ReadToEnd();
 				proc.WaitForExit();
 				var t = ResultString.Split(Environment.NewLine).ToList();
@@ -39,6 +40,7 @@ namespace GraphicsManager{
 		Process proc;
 			if ((proc = Process.Start(processInfo)) != null)
 			{
+                using var _ = proc;
                 var ResultString = proc.StandardOutput.ReadToEnd();
 				proc.WaitForExit();
 				var t = ResultString.Split(": " + Environment.NewLine).ToList();

@@ -18,9 +18,16 @@ namespace GraphicsManager.Classes
             foreach (var fontPath in files)
             {
                 // To get font family name from font file path get fontFamily.Name
-                var pfc = new PrivateFontCollection();
-                if (File.Exists(fontPath))
-                    pfc.AddFontFile(fontPath);
+                using var pfc = new PrivateFontCollection();
+                try
+                {
+                    if (File.Exists(fontPath))
+                        pfc.AddFontFile(fontPath);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
 
                 if (pfc.Families.Any())
                 {

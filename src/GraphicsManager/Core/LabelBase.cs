@@ -134,6 +134,7 @@ public class LabelBase : ILabel
         set
         {
             pc = value;
+            Text = Text;
             Parent?.TryDraw();
         }
     }
@@ -390,6 +391,7 @@ public class LabelBase : ILabel
         if (t.Item3 - 1 != 0)
             GlobalBuffers[Window.Context] = new Tuple<int, int, int>(t.Item1, t.Item2, t.Item3 - 1);
         Size = new Vector2i(0, 0);
+        Window.MouseDown -= WindowOnMouseDown;
         Loaded = false;
         Visible = false;
     }

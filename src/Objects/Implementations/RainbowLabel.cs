@@ -51,6 +51,7 @@ public class RainbowLabel : ILabel
         set
         {
             pc = value;
+            Text = Text;
             Parent?.TryDraw();
         }
     }
@@ -276,6 +277,7 @@ public class RainbowLabel : ILabel
         }
 
         this.Size = new Vector2i(0, 0);
+        this.Window.MouseDown -= WindowOnMouseDown;
         Loaded = false;
         Visible = false;
     }

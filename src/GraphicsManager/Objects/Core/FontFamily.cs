@@ -34,7 +34,7 @@ public class FontFamily
         foreach(ZipArchiveEntry f in fo.Entries)
         {
             string subj = f.Name.ToLower();
-            subj = subj.Split('.')[^2];
+            subj = Path.GetFileNameWithoutExtension(subj);
             var fst = (FontSize fs, bool i = false) =>
                 {
                     if (MemoryFont)

@@ -14,7 +14,9 @@ public class FontInteraction
 
     public FontInteraction Clone()
     {
-        return (FontInteraction)this.MemberwiseClone();
+        var clone = (FontInteraction)this.MemberwiseClone();
+        clone.Families_ = new(Families_);
+        return clone;
     }
 
     public static FontInteraction Load(FontFamily family)
@@ -25,7 +27,7 @@ public class FontInteraction
     private uint ph = 12;
 
     internal List<Face> _Faces = new();
-    internal List<FontFamily> Families_ { get; } = new();
+    internal List<FontFamily> Families_ { get; private set; } = new();
 
     private FontInteraction(FontFamily Family)
     {
@@ -123,7 +125,7 @@ public class FontInteraction
             CurrentFonts = new Font[Families_.Count];
             for (int l = 0; l < Families_.Count; l++)
             {
-                CurrentFonts[l] = Sgcl(Italic && Families_[l].InternalFontsi.Count > 0 ? Families_[l].InternalFontsi : Families_[l].InternalFonts, value, out FontSize w);
+                CurrentFonts[l] = Sgcl((Italic || Families_[l].InternalFonts.Count == 0) && Families_[l].InternalFontsi.Count > 0 ? Families_[l].InternalFontsi : Families_[l].InternalFonts, value, out FontSize w);
                 if (l == 0)
                     fs = w;
             }

@@ -45,7 +45,7 @@ public class Texture
     /// <summary>
     /// the metrics of a glyph at the font's pixel height, from the first font that has it
     /// </summary>
-    public static Character GetChar(FontInteraction l, char charter) => Load(l, charter, LoadFlags.Default).Item1;
+    public static Character GetChar(FontInteraction l, char charter) => Load(l, charter, LoadFlags.Render).Item1;
 
     public static Character GetChar(FontInteraction l, char charter, IGLFWGraphicsContext context)
     {

@@ -50,8 +50,7 @@ namespace GraphicsManager.Objects.Core.Fonts
             using var zip = new ZipArchive(FamilyZip, ZipArchiveMode.Read, false);
             foreach (var font in zip.Entries)
             {
-                var n = font.Name.ToLower().Split('.');
-                var name = n[^2];
+                var name = Path.GetFileNameWithoutExtension(font.Name.ToLower());
                 if (name.EndsWith("italic"))
                 {
                     if (name.EndsWith(extra + "thinitalic"))

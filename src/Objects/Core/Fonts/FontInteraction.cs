@@ -22,14 +22,19 @@ namespace GraphicsManager.Objects.Core.Fonts
         /// The Clone function of this FontInteraction Class
         /// </summary>
         /// <returns>the Cloned Class</returns>
-        public FontInteraction Clone() => (FontInteraction)MemberwiseClone();
+        public FontInteraction Clone()
+        {
+            var clone = (FontInteraction)MemberwiseClone();
+            clone.Families_ = [.. Families_];
+            return clone;
+        }
 
         /// <summary>
         /// The Fonts to use for rendering
         /// </summary>
         public Font[] CurrentFonts { get; private set; }
 
-        internal List<FontFamily> Families_ { get; } = [];
+        internal List<FontFamily> Families_ { get; private set; } = [];
 
         /// <summary>
         /// The Families to use for rendering
@@ -130,7 +135,7 @@ namespace GraphicsManager.Objects.Core.Fonts
                 CurrentFonts = new Font[Families_.Count];
                 // backwards, so that fs keeps the weight picked for the first family
                 for (int j = Families_.Count - 1; j >= 0; j--)
-                    CurrentFonts[j] = (Italic && Families_[j].InternalFontsi.Count > 0 ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
+                    CurrentFonts[j] = ((Italic || Families_[j].InternalFonts.Count == 0) && Families_[j].InternalFontsi.Count > 0 ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
 
                 ReloadUI?.Invoke();
             }

@@ -129,13 +129,18 @@ public class ContainerTests
         flow.Controls.Insert(1, c);
         Assert.Equal([0, 25, 40, 75], new[] { a.Location.Y, c.Location.Y, b.Location.Y, label.Location.Y });
         b.Size = new(100, 40);
-        Assert.Equal(85, label.Location.Y);
+        Assert.Equal((85, (uint)(85 + label.Size.Y)), (label.Location.Y, flow.ScrollSum));
         flow.Controls.Remove(a);
         Assert.Equal([0, 15, 60], new[] { c.Location.Y, b.Location.Y, label.Location.Y });
         Assert.Equal((0u, (uint)(60 + label.Size.Y)), (flow.ScrollValue, flow.ScrollSum));
         flow.Controls.Add(d);
         flow.Controls.Remove(d);
         Assert.Equal(3, flow.Controls.Length);
+        var panel = new UserControl { Size = new(50, 40) };
+        var foot = new Rectangle { Location = new(0, 30), Size = new(10, 10), Anchor = ObjectAnchor.Left | ObjectAnchor.Bottom };
+        panel.Controls.Add(foot);
+        flow.Controls.Add(panel);
+        Assert.Equal(30, foot.Location.Y);
     }
 
     [Fact]
@@ -173,7 +178,7 @@ public class ContainerTests
     {
         using var window = Gui.NewWindow(300, 200);
         window.BackgroundColor = new Color4(0, 0, 0, 255);
-        var tabs = new TabControl(null, FontInteraction.Load(Gui.Family())) { Location = new(0, 0), Size = new(300, 200) };
+        var tabs = new TabControl(null, FontInteraction.Load(Gui.Family())) { Visible = true, Location = new(0, 0), Size = new(300, 200) };
         var first = new UserControl { BackgroundColor = Red };
         var second = new FlowLayout { BackgroundColor = Green };
         tabs.AddPage("One", first);
@@ -244,6 +249,8 @@ public class ContainerTests
         bar.ProgressValue = 500;
         Assert.Equal(100ul, bar.ProgressValue);
         Assert.Equal(100, bar.Controls[0].Size.X);
+        bar.MaxProgressValue = 50;
+        Assert.Equal((50ul, 100), (bar.ProgressValue, bar.Controls[0].Size.X));
         bar.Location = new(10, 100);
         Assert.Equal(new Vector2i(5, 5), bar.Controls[0].Location);
     }

@@ -115,7 +115,7 @@ public class ContextMenu : Window
 	{
 		if (this.OnItemClick != null)
 		{
-			this.OnItemClick?.Invoke(arg);
+			return this.OnItemClick.Invoke(arg);
 		}
 		return Task.CompletedTask;
 	}

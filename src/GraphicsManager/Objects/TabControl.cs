@@ -150,7 +150,7 @@ namespace GraphicsManager.Objects
             {
                 pgi = value;
                 BlockDraw = true;
-                if (Visible)
+                if (Visible && value < Buttonts.Length)
                 {
                     for (int i = 0; i < Buttonts.Length; i++)
                     {
@@ -173,11 +173,11 @@ namespace GraphicsManager.Objects
 
         public override void ParentResize()
         {
-            BlockDraw = true;
             if (Controls.Length <= PageIndex)
                 return;
             if (!Controls[PageIndex].Loaded)
                 return;
+            BlockDraw = true;
             bool t = (Controls[PageIndex].Anchor & ObjectAnchor.Top) == ObjectAnchor.Top;
             bool l = (Controls[PageIndex].Anchor & ObjectAnchor.Left) == ObjectAnchor.Left;
             bool r = (Controls[PageIndex].Anchor & ObjectAnchor.Right) == ObjectAnchor.Right;

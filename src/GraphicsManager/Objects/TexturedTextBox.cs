@@ -132,12 +132,12 @@ public class TexturedTextBox : Rectangle
                             Location.Y + (Size.Y - _watermark.TrueHeight) / 2 -
                             (_watermark.Size.Y - _watermark.TrueHeight)),
                         TextLocation.PostiveTureCenterLeft => new Vector2i(Location.X + Border + 5,
-                            Location.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
+                            Location.Y + (Size.Y - _watermark.PostiveTrueHeight) / 2 - _watermark.Size.Y + _watermark.TrueHeight),
                         TextLocation.PxLeft => new Vector2i(Location.X + Border + 5,
                             Location.Y + (Size.Y - _watermark.Size.Y) / 2),
                         _ => new Vector2i(Location.X + Border + 5, Location.Y + Border + 5)
                     };
-                    _label.Location = _label.Location;
+                    _label.Location = _watermark.Location;
                 }
 
             }
@@ -167,6 +167,7 @@ public class TexturedTextBox : Rectangle
             if (Size == value) return;
 
             base.Size = value;
+            Location = Location;
         }
     }
 
@@ -187,7 +188,7 @@ public class TexturedTextBox : Rectangle
                     TextLocation.TrueCenterLeft => new Vector2i(value.X + Border + 5,
                         value.Y + (Size.Y - _watermark.TrueHeight) / 2 - (_watermark.Size.Y - _watermark.TrueHeight)),
                     TextLocation.PostiveTureCenterLeft => new Vector2i(value.X + Border + 5,
-                        value.Y + (Size.Y - _label.PostiveTrueHeight) / 2 - _label.Size.Y + _label.TrueHeight),
+                        value.Y + (Size.Y - _watermark.PostiveTrueHeight) / 2 - _watermark.Size.Y + _watermark.TrueHeight),
                     TextLocation.PxLeft => new Vector2i(value.X + Border + 5,
                         value.Y + (Size.Y - _watermark.Size.Y) / 2),
                     _ => new Vector2i(value.X + Border + 5, value.Y + Border + 5)
@@ -262,6 +263,9 @@ public class TexturedTextBox : Rectangle
     {
         _label.Clean();
         _watermark.Clean();
+        Window.MouseDown -= Window_MouseDown;
+        Window.KeyDown -= Window_KeyDown;
+        Window.TextInput -= WindowOnTextInput;
 
         base.Clean();
     }

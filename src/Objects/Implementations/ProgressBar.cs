@@ -87,6 +87,7 @@ public class ProgressBar : ParentBase
         set
         {
             mpv = value;
+            if (pv > mpv) pv = mpv;
             if (!UpdateOnDraw)
             {
                 UpdateProgress();

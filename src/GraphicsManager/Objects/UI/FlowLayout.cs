@@ -126,6 +126,7 @@ public class FlowLayout : ParentBase, IFlow {
             for (int j = i + 1; j < Controls.Length; j++) {
                 Controls[j].Location += v;
             }
+            ForceScrollUpdate();
         } else {
             ForceScrollUpdate();
         }
@@ -202,10 +203,10 @@ public class FlowLayout : ParentBase, IFlow {
                     l = true;
                 }
 
-                int x = l ? c2.Controls[i].Location.X : (Size.X - c2.Controls[i].Distance.X - c2.Controls[i].Size.X),
-                    y = t ? c2.Controls[i].Location.Y : (Size.Y - c2.Controls[i].Distance.Y - c2.Controls[i].Size.Y),
-                    h = b ? (Size.Y - c2.Controls[i].Distance.Y - y) : c2.Controls[i].Size.Y,
-                    w = r ? (Size.X - c2.Controls[i].Distance.X - x) : c2.Controls[i].Size.X;
+                int x = l ? c2.Controls[i].Location.X : (c2.Size.X - c2.Controls[i].Distance.X - c2.Controls[i].Size.X),
+                    y = t ? c2.Controls[i].Location.Y : (c2.Size.Y - c2.Controls[i].Distance.Y - c2.Controls[i].Size.Y),
+                    h = b ? (c2.Size.Y - c2.Controls[i].Distance.Y - y) : c2.Controls[i].Size.Y,
+                    w = r ? (c2.Size.X - c2.Controls[i].Distance.X - x) : c2.Controls[i].Size.X;
 
                 c2.Controls[i].Size = new Vector2i(w, h);
                 c2.Controls[i].Location = new Vector2i(x, y);

@@ -306,6 +306,14 @@ public class FlowLayout : ParentBase, IFlow {
         Window.MouseWheel += WindowOnMouseWheel;
     }
 
+    public override void Clean() {
+        if (Window != null) {
+            Window.MouseWheel -= WindowOnMouseWheel;
+        }
+
+        base.Clean();
+    }
+
     private void WindowOnMouseWheel(MouseWheelEventArgs obj) {
         try {
             if (!MouseInside) {

@@ -123,7 +123,7 @@ namespace GraphicsManager{
 				focused.SendClipEvent(obj.AsString);
 			}
 			
-			unsafe void OnKeyDownn(KeyboardKeyEventArgs obj){
+			unsafe void OnKeyDownEvent(KeyboardKeyEventArgs obj){
 				if(focused != null)focused.SendKeyEvent(obj);
 				if(obj.Key != Keys.F11 || WindowBorder == WindowBorder.Fixed)return;
 
@@ -173,7 +173,7 @@ namespace GraphicsManager{
 				last = WindowState;
 				WindowSizeMatrix = Matrix4.CreateOrthographicOffCenter(0, Size.X, Size.Y, 0, 1, -1);
 				initthread = Thread.CurrentThread.ManagedThreadId;
-				KeyDown += OnKeyDownn;
+				KeyDown += OnKeyDownEvent;
 				TextInput += OnTextInputEvent;
 				MouseMove += WhenMouseMove;
 				GL.Enable(EnableCap.Blend);

@@ -325,7 +325,7 @@ namespace GraphicsManager
             LoadShaders(Context);
             last = WindowState;
             WindowSizeMatrix = Matrix4.CreateOrthographicOffCenter(0, Size.X, Size.Y, 0, 1, -1);
-            KeyDown += OnKeyDownn;
+            KeyDown += OnKeyDownEvent;
             TextInput += OnTextInputEvent;
             FileDrop += OnFileDrop;
             GL.Enable(EnableCap.Blend);
@@ -392,7 +392,7 @@ namespace GraphicsManager
 
 
 
-        private unsafe void OnKeyDownn(KeyboardKeyEventArgs obj)
+        private unsafe void OnKeyDownEvent(KeyboardKeyEventArgs obj)
         {
             if (focused != null)
             {
@@ -581,7 +581,7 @@ namespace GraphicsManager
         {
             if (!render.Visible || render.IgnoreHover || (render.Location.X + add_x) > obj.X || (render.Location.Y + addy) > obj.Y || (render.Location.X + render.Size.X + add_x) < obj.X || (render.Location.Y + render.Size.Y + addy) < obj.Y)
             {
-                OflseTChechAndSetMouseInsideFalse(render);
+                ClearHoverFromBehind(render);
                 return CurrentBest;
             }
             if (render.AllowHoverFromBehind)
@@ -613,12 +613,12 @@ namespace GraphicsManager
         }
 
 
-        internal static void OflseTChechAndSetMouseInsideFalse(IRenderObject ChainObject)
+        internal static void ClearHoverFromBehind(IRenderObject ChainObject)
         {
             if (ChainObject is IParent p)
                 for (int i = 0; i < p.Controls.Length; i++)
                 {
-                    OflseTChechAndSetMouseInsideFalse(p.Controls._internal[i]);
+                    ClearHoverFromBehind(p.Controls._internal[i]);
                 }
             if (ChainObject.AllowHoverFromBehind)
             {

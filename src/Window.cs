@@ -142,7 +142,7 @@ namespace GraphicsManager
 
         Vector2i IParent.Size => Size;
         public bool LogFrames { get; set; } = true;
-        public Color4 BackgroundColor { get; set; } = new Color4((byte)0, (byte)0, (byte)0, (byte)255);
+        public Color4 BackgroundColor { get; set; } = new Color4(0, 0, 0, 255);
         public ControlList Controls { get; } = new ControlList();
         public Vector2i CS { get; set; } = new Vector2i(0, 0);
 

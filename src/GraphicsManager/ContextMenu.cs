@@ -28,7 +28,7 @@ public class ContextMenu : Window
 
 	private IWindow w;
 
-	public ControlList Items => ((FlowLayout)(object)Controls[0]).Controls;
+	public ControlList Items => ((FlowLayout)Controls[0]).Controls;
 
 	public event Func<IRenderObject, Task> OnItemClick;
 
@@ -36,25 +36,21 @@ public class ContextMenu : Window
 		: base(set)
 	{
 		base.Size = new Vector2i(Width, 5);
-		ControlList controls = Controls;
-		ContextMenu contextMenu = this;
-		FlowLayout newLayout = new FlowLayout(null)
+		fl = new FlowLayout(null)
 		{
 			Size = new Vector2i(Width, 5),
 			Anchor = ObjectAnchor.All
 		};
-		FlowLayout layout = newLayout;
-		contextMenu.fl = newLayout;
-		controls.Add(layout);
+		Controls.Add(fl);
 		Items.ControlAdded += ItemsOnControlAdded;
 		MouseMove += HoverCheck;
-		BackgroundColor = new Color4((byte)0, (byte)0, (byte)0, (byte)0);
+		BackgroundColor = new Color4(0, 0, 0, 0);
 	}
 
 	private Task ItemsOnControlAdded(int index, IRenderObject arg)
 	{
 		arg.Clicked += ArgOnClicked;
-		((IGraphicsContext)base.Context).MakeCurrent();
+		Context.MakeCurrent();
 		fl.Size = new Vector2i(base.Size.X, arg.Location.Y + arg.Size.Y);
 		base.Size = fl.Size;
 		GL.Viewport(0, 0, base.Size.X, base.Size.Y);
@@ -82,7 +78,7 @@ public class ContextMenu : Window
 		}
 		w = null;
 		Parent.ActiveMenu = null;
-		((IGraphicsContext)base.Context).MakeCurrent();
+		Context.MakeCurrent();
 		base.IsVisible = false;
 	}
 
@@ -102,7 +98,7 @@ public class ContextMenu : Window
 				Parent.ActiveMenu.HideContext(Parent);
 			}
 			Parent.ActiveMenu = this;
-			((IGraphicsContext)base.Context).MakeCurrent();
+			Context.MakeCurrent();
 			base.Location = new Vector2i(Parent.Location.X + (int)Parent.MousePosition.X, Parent.Location.Y + (int)Parent.MousePosition.Y);
 			base.IsVisible = true;
 			base.Focus();

@@ -420,7 +420,7 @@ public class LabelBase : ILabel
                 Window.Context.MakeCurrent();
             Shader.Use();
             GL.Uniform4(Shader.GetUniformLocation("textColor"),
-                new Color4((byte)255, (byte)255, (byte)255, (byte)255));
+                new Color4(255, 255, 255, 255));
             GL.BlendFunc(BlendingFactor.SrcAlpha, BlendingFactor.OneMinusSrcAlpha);
             GL.BlendFunc(0, BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
             Shader.SetMatrixF4("projection", Window.WindowSizeMatrix);

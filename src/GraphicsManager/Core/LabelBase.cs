@@ -373,8 +373,6 @@ public class LabelBase : ILabel
             var fc = Window == null
                 ? Texture.GetChar(Font, c)
                 : Texture.GetChar(Font, c, Window.Context);
-            var w = fc.Size.X * Scale;
-            var xp = lx + fc.Bearing.X * Scale;
             lx += (fc.Advance >> 6) * Scale;
         }
 

@@ -83,8 +83,7 @@ public class TexturedTextBox : Rectangle
                 {
                     o = true;
                     _label.Visible = true;
-                    var wotf = _label;
-                    wotf.Location = TextLocation switch
+                    _label.Location = TextLocation switch
                     {
                         TextLocation.TrueCenterLeft => new Vector2i(Location.X + Border + 5,
                             Location.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight)),
@@ -125,8 +124,7 @@ public class TexturedTextBox : Rectangle
                 {
                     _watermark.Visible = true;
 
-                    var ws = _watermark;
-                    ws.Location = TextLocation switch
+                    _watermark.Location = TextLocation switch
                     {
                         TextLocation.TrueCenterLeft => new Vector2i(Location.X + Border + 5,
                             Location.Y + (Size.Y - _watermark.TrueHeight) / 2 -
@@ -182,8 +180,7 @@ public class TexturedTextBox : Rectangle
             if (_watermark.Visible && !string.IsNullOrEmpty(_watermark.Text))
             {
                 
-                var ws = _watermark;
-                ws.Location = TextLocation switch
+                _watermark.Location = TextLocation switch
                 {
                     TextLocation.TrueCenterLeft => new Vector2i(value.X + Border + 5,
                         value.Y + (Size.Y - _watermark.TrueHeight) / 2 - (_watermark.Size.Y - _watermark.TrueHeight)),
@@ -198,8 +195,7 @@ public class TexturedTextBox : Rectangle
             }
             else
             {
-                var wotf = _label;
-                wotf.Location = TextLocation switch
+                _label.Location = TextLocation switch
                 {
                     TextLocation.TrueCenterLeft => new Vector2i(value.X + Border + 5,
                         value.Y + (Size.Y - _label.TrueHeight) / 2 - (_label.Size.Y - _label.TrueHeight)),

@@ -279,7 +279,6 @@ namespace GraphicsManager.Objects.Core
             set
             {
                 if(Textures.Count == 0) return;
-                _ = td;
                 td = value;
        
                 float textCut = (float)Textures[0].RawSize.Value.Y / Textures[0].RawSize.Value.X;
@@ -569,7 +568,6 @@ namespace GraphicsManager.Objects.Core
             UpdateOnCALL = draw;
             SetPoints(temp);
             UpdateOnCALL = true;
-            temp = [];
         }
     }
 }

@@ -35,7 +35,7 @@ public class FontFamily
         {
             string subj = f.Name.ToLower();
             subj = Path.GetFileNameWithoutExtension(subj);
-            var fst = (FontSize fs, bool i = false) =>
+            var addFont = (FontSize fs, bool i = false) =>
                 {
                     if (MemoryFont)
                     {
@@ -56,76 +56,76 @@ public class FontFamily
                     }
                     else
                     {
-                        var pathhyu = FontPath;
-                        if (!Directory.Exists(pathhyu))
+                        var path = FontPath;
+                        if (!Directory.Exists(path))
                         {
-                            Directory.CreateDirectory(pathhyu);
+                            Directory.CreateDirectory(path);
                         }
-                        pathhyu = Path.Combine(pathhyu, "GM_Familys");
-                        if (!Directory.Exists(pathhyu))
+                        path = Path.Combine(path, "GM_Familys");
+                        if (!Directory.Exists(path))
                         {
-                            Directory.CreateDirectory(pathhyu);
+                            Directory.CreateDirectory(path);
                         }
-                        pathhyu = Path.Combine(pathhyu, fml.Family);
-                        if (!Directory.Exists(pathhyu))
+                        path = Path.Combine(path, fml.Family);
+                        if (!Directory.Exists(path))
                         {
-                            Directory.CreateDirectory(pathhyu);
+                            Directory.CreateDirectory(path);
                         }
-                        pathhyu = Path.Combine(pathhyu, Path.GetRandomFileName());
-                        f.ExtractToFile(pathhyu, true);
+                        path = Path.Combine(path, Path.GetRandomFileName());
+                        f.ExtractToFile(path, true);
                         if (i)
                         {
                             if (!fml.InternalFontsi.ContainsKey(fs))
-                                fml.InternalFontsi.Add(fs, Font.MakeFontFromFile(pathhyu));
+                                fml.InternalFontsi.Add(fs, Font.MakeFontFromFile(path));
                         }
                         else
                         {
                             if (!fml.InternalFonts.ContainsKey(fs))
-                                fml.InternalFonts.Add(fs, Font.MakeFontFromFile(pathhyu));
+                                fml.InternalFonts.Add(fs, Font.MakeFontFromFile(path));
                         }
                     }
                 };
             if (subj.EndsWith("italic"))
             {
                 if (subj.EndsWith($"{extra}thinitalic"))
-                    fst(FontSize.Thin, true);
+                    addFont(FontSize.Thin, true);
                 if (subj.EndsWith($"{extra}extralightitalic"))
-                    fst(FontSize.ExtraLight, true);
+                    addFont(FontSize.ExtraLight, true);
                 if (subj.EndsWith($"{extra}lightitalic"))
-                    fst(FontSize.Light, true);
+                    addFont(FontSize.Light, true);
                 if (subj.EndsWith($"{extra}italic"))
-                    fst(FontSize.Regular, true);
+                    addFont(FontSize.Regular, true);
                 if (subj.EndsWith($"{extra}mediumitalic"))
-                    fst(FontSize.Medium, true);
+                    addFont(FontSize.Medium, true);
                 if (subj.EndsWith($"{extra}semibolditalic"))
-                    fst(FontSize.SemiBold, true);
+                    addFont(FontSize.SemiBold, true);
                 if (subj.EndsWith($"{extra}bolditalic"))
-                    fst(FontSize.Bold, true);
+                    addFont(FontSize.Bold, true);
                 if (subj.EndsWith($"{extra}extrabolditalic"))
-                    fst(FontSize.ExtraBold, true);
+                    addFont(FontSize.ExtraBold, true);
                 if (subj.EndsWith($"{extra}blackitalic"))
-                    fst(FontSize.Black, true);
+                    addFont(FontSize.Black, true);
             }
             else
             {
                 if (subj.EndsWith($"{extra}thin"))
-                    fst(FontSize.Thin);
+                    addFont(FontSize.Thin);
                 if (subj.EndsWith($"{extra}extralight"))
-                    fst(FontSize.ExtraLight);
+                    addFont(FontSize.ExtraLight);
                 if (subj.EndsWith($"{extra}light"))
-                    fst(FontSize.Light);
+                    addFont(FontSize.Light);
                 if (subj.EndsWith($"{extra}regular"))
-                    fst(FontSize.Regular);
+                    addFont(FontSize.Regular);
                 if (subj.EndsWith($"{extra}medium"))
-                    fst(FontSize.Medium);
+                    addFont(FontSize.Medium);
                 if (subj.EndsWith($"{extra}semibold"))
-                    fst(FontSize.SemiBold);
+                    addFont(FontSize.SemiBold);
                 if (subj.EndsWith($"{extra}bold"))
-                    fst(FontSize.Bold);
+                    addFont(FontSize.Bold);
                 if (subj.EndsWith($"{extra}extrabold"))
-                    fst(FontSize.ExtraBold);
+                    addFont(FontSize.ExtraBold);
                 if (subj.EndsWith($"{extra}black"))
-                    fst(FontSize.Black);
+                    addFont(FontSize.Black);
             }
         }
         FamilyZip.Dispose();

@@ -74,7 +74,7 @@ public class FontInteraction
                 {
                     if (value)
                     {
-                        if (Families_[l].InternalFontsi.TryGetValue(FontSize, out Font? ham))
+                        if (Families_[l].InternalFontsi.TryGetValue(FontSize, out _))
                         {
                             i = value;
                             CurrentFonts[l] = Families_[l].InternalFontsi[fs];
@@ -82,7 +82,7 @@ public class FontInteraction
                                 ReloadUI();
                         }
                     }
-                    else if (Families_[l].InternalFonts.TryGetValue(FontSize, out Font? hum))
+                    else if (Families_[l].InternalFonts.TryGetValue(FontSize, out _))
                     {
                         i = value;
                         CurrentFonts[l] = Families_[l].InternalFonts[fs];
@@ -94,7 +94,7 @@ public class FontInteraction
         }
     }
 
-    private static Tuple<string, Font> gcl(Dictionary<FontSize, Tuple<string, Font>> thisList, FontSize thisValue, out FontSize fs)
+    private static Tuple<string, Font> GetClosest(Dictionary<FontSize, Tuple<string, Font>> thisList, FontSize thisValue, out FontSize fs)
     {
 
         var nearest = thisList.Keys.OrderBy(k => Math.Abs((byte)k - (byte)thisValue)).First();
@@ -102,7 +102,7 @@ public class FontInteraction
         return thisList[nearest];
     }
 
-    private static Tuple<MemoryStream, Font> Sgcl(Dictionary<FontSize, Tuple<MemoryStream, Font>> thisList, FontSize thisValue, out FontSize fs)
+    private static Tuple<MemoryStream, Font> GetClosest(Dictionary<FontSize, Tuple<MemoryStream, Font>> thisList, FontSize thisValue, out FontSize fs)
     {
 
         var nearest = thisList.Keys.OrderBy(k => Math.Abs((byte)k - (byte)thisValue)).First();
@@ -110,7 +110,7 @@ public class FontInteraction
         return thisList[nearest];
     }
 
-    private static Font Sgcl(Dictionary<FontSize, Font> thisList, FontSize thisValue, out FontSize fs)
+    private static Font GetClosest(Dictionary<FontSize, Font> thisList, FontSize thisValue, out FontSize fs)
     {
 
         var nearest = thisList.Keys.OrderBy(k => Math.Abs((byte)k - (byte)thisValue)).First();
@@ -125,7 +125,7 @@ public class FontInteraction
             CurrentFonts = new Font[Families_.Count];
             for (int l = 0; l < Families_.Count; l++)
             {
-                CurrentFonts[l] = Sgcl((Italic || Families_[l].InternalFonts.Count == 0) && Families_[l].InternalFontsi.Count > 0 ? Families_[l].InternalFontsi : Families_[l].InternalFonts, value, out FontSize w);
+                CurrentFonts[l] = GetClosest((Italic || Families_[l].InternalFonts.Count == 0) && Families_[l].InternalFontsi.Count > 0 ? Families_[l].InternalFontsi : Families_[l].InternalFonts, value, out FontSize w);
                 if (l == 0)
                     fs = w;
             }

@@ -54,47 +54,47 @@ namespace GraphicsManager.Objects.Core.Fonts
                 if (name.EndsWith("italic"))
                 {
                     if (name.EndsWith(extra + "thinitalic"))
-                        ak(FontSize.Thin, true);
+                        AddFont(FontSize.Thin, true);
                     if (name.EndsWith(extra + "extralightitalic"))
-                        ak(FontSize.ExtraLight, true);
+                        AddFont(FontSize.ExtraLight, true);
                     if (name.EndsWith(extra + "lightitalic"))
-                        ak(FontSize.Light, true);
+                        AddFont(FontSize.Light, true);
                     if (name.EndsWith(extra + "italic"))
-                        ak(FontSize.Regular, true);
+                        AddFont(FontSize.Regular, true);
                     if (name.EndsWith(extra + "mediumitalic"))
-                        ak(FontSize.Medium, true);
+                        AddFont(FontSize.Medium, true);
                     if (name.EndsWith(extra + "semibolditalic"))
-                        ak(FontSize.SemiBold, true);
+                        AddFont(FontSize.SemiBold, true);
                     if (name.EndsWith(extra + "bolditalic"))
-                        ak(FontSize.Bold, true);
+                        AddFont(FontSize.Bold, true);
                     if (name.EndsWith(extra + "extrabolditalic"))
-                        ak(FontSize.ExtraBold, true);
+                        AddFont(FontSize.ExtraBold, true);
                     if (name.EndsWith(extra + "blackitalic"))
-                        ak(FontSize.Black, true);
+                        AddFont(FontSize.Black, true);
 
                     continue;
                 }
 
                 if (name.EndsWith(extra + "thin"))
-                    ak(FontSize.Thin, false);
+                    AddFont(FontSize.Thin, false);
                 if (name.EndsWith(extra + "extralight"))
-                    ak(FontSize.ExtraLight, false);
+                    AddFont(FontSize.ExtraLight, false);
                 if (name.EndsWith(extra + "light"))
-                    ak(FontSize.Light, false);
+                    AddFont(FontSize.Light, false);
                 if (name.EndsWith(extra + "regular"))
-                    ak(FontSize.Regular, false);
+                    AddFont(FontSize.Regular, false);
                 if (name.EndsWith(extra + "medium"))
-                    ak(FontSize.Medium, false);
+                    AddFont(FontSize.Medium, false);
                 if (name.EndsWith(extra + "semibold"))
-                    ak(FontSize.SemiBold, false);
+                    AddFont(FontSize.SemiBold, false);
                 if (name.EndsWith(extra + "bold"))
-                    ak(FontSize.Bold, false);
+                    AddFont(FontSize.Bold, false);
                 if (name.EndsWith(extra + "extrabold"))
-                    ak(FontSize.ExtraBold, false);
+                    AddFont(FontSize.ExtraBold, false);
                 if (name.EndsWith(extra + "black"))
-                    ak(FontSize.Black, false);
+                    AddFont(FontSize.Black, false);
 
-                void ak(FontSize s, bool i = false)
+                void AddFont(FontSize s, bool i = false)
                 {
                     if (MemoryFont)
                     {

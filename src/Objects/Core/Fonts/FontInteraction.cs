@@ -135,7 +135,7 @@ namespace GraphicsManager.Objects.Core.Fonts
                 CurrentFonts = new Font[Families_.Count];
                 // backwards, so that fs keeps the weight picked for the first family
                 for (int j = Families_.Count - 1; j >= 0; j--)
-                    CurrentFonts[j] = ((Italic || Families_[j].InternalFonts.Count == 0) && Families_[j].InternalFontsi.Count > 0 ? Sgcl(Families_[j].InternalFontsi, value, out fs) : Sgcl(Families_[j].InternalFonts, value, out fs));
+                    CurrentFonts[j] = ((Italic || Families_[j].InternalFonts.Count == 0) && Families_[j].InternalFontsi.Count > 0 ? GetClosest(Families_[j].InternalFontsi, value, out fs) : GetClosest(Families_[j].InternalFonts, value, out fs));
 
                 ReloadUI?.Invoke();
             }
@@ -144,21 +144,21 @@ namespace GraphicsManager.Objects.Core.Fonts
         /// <see cref="FontFamily.ReloadUI"/>
         public event Func<Task> ReloadUI;
         
-        private static Tuple<string, Font> gcl(Dictionary<FontSize, Tuple<string, Font>> thisList, FontSize thisValue, out FontSize fs)
+        private static Tuple<string, Font> GetClosest(Dictionary<FontSize, Tuple<string, Font>> thisList, FontSize thisValue, out FontSize fs)
         {
             var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
             fs = closest;
             return thisList[closest];
         }
         
-        private static Tuple<MemoryStream, Font> Sgcl(Dictionary<FontSize, Tuple<MemoryStream, Font>> thisList, FontSize thisValue, out FontSize fs)
+        private static Tuple<MemoryStream, Font> GetClosest(Dictionary<FontSize, Tuple<MemoryStream, Font>> thisList, FontSize thisValue, out FontSize fs)
         {
             var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
             fs = closest;
             return thisList[closest];
         }
         
-        private static Font Sgcl(Dictionary<FontSize, Font> thisList, FontSize thisValue, out FontSize fs)
+        private static Font GetClosest(Dictionary<FontSize, Font> thisList, FontSize thisValue, out FontSize fs)
         {
             var closest = thisList.Keys.OrderBy(k => Math.Abs((short)k - (short)thisValue)).First();
             fs = closest;

@@ -45,43 +45,43 @@ public class Texture
     /// <summary>
     /// the metrics of a glyph at the font's pixel height, from the first font that has it
     /// </summary>
-    public static Character GetChar(FontInteraction l, char charter) => Load(l, charter, LoadFlags.Render).Item1;
+    public static Character GetChar(FontInteraction interaction, char character) => Load(interaction, character, LoadFlags.Render).Item1;
 
-    public static Character GetChar(FontInteraction l, char charter, IGLFWGraphicsContext context)
+    public static Character GetChar(FontInteraction interaction, char character, IGLFWGraphicsContext context)
     {
-        if (LabelBase._characters.TryGetValue(context, out var f) && f.TryGetValue(l, out var c) && c.TryGetValue(charter, out var ch))
+        if (LabelBase._characters.TryGetValue(context, out var f) && f.TryGetValue(interaction, out var c) && c.TryGetValue(character, out var ch))
             return ch;
-        return GetChar(l, charter);
+        return GetChar(interaction, character);
     }
 
     /// <summary>
     /// makes the glyph's texture and keeps it for the context; a glyph that no font has is drawn only where the window shows missing chars
     /// </summary>
-    public static Character TextureForChar(IGLFWGraphicsContext context, FontInteraction l, char charter, Shader shader)
+    public static Character TextureForChar(IGLFWGraphicsContext context, FontInteraction interaction, char character, Shader shader)
     {
-        var (ch, bitmap) = Load(l, charter, LoadFlags.Render);
+        var (ch, bitmap) = Load(interaction, character, LoadFlags.Render);
         if (ch.Bad && !TextureManager.GetTextureManager(context, null).Window.ShowMissingChar)
             return ch;
         ch.Texture = Create(bitmap.Width, bitmap.Rows, PixelInternalFormat.R8, PixelFormat.Red, bitmap.BufferData,
             TextureUnit.Texture0 + shader.GetUniformLocation("u_texture"));
-        LabelBase._characters[context][l][charter] = ch;
+        LabelBase._characters[context][interaction][character] = ch;
         return ch;
     }
 
-    private static (Character, FTBitmap) Load(FontInteraction l, char charter, LoadFlags flags)
+    private static (Character, FTBitmap) Load(FontInteraction interaction, char character, LoadFlags flags)
     {
         Font font = null;
         uint index = 0;
-        foreach (var f in l.CurrentFonts)
+        foreach (var f in interaction.CurrentFonts)
         {
-            if (f == null || (index = f.Face.GetCharIndex(charter)) == 0)
+            if (f == null || (index = f.Face.GetCharIndex(character)) == 0)
                 continue;
             font = f;
             break;
         }
-        font ??= l.CurrentFonts.First(f => f != null);
+        font ??= interaction.CurrentFonts.First(f => f != null);
         var face = font.Face;
-        face.SetPixelSizes(0, l.PixelHeight);
+        face.SetPixelSizes(0, interaction.PixelHeight);
         face.LoadGlyph(index, flags, LoadTarget.Normal);
         var g = face.Glyph;
         return (new Character

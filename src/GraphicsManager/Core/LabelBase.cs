@@ -503,7 +503,7 @@ public class LabelBase : ILabel
             FilesDroped.Invoke(this, Files);
     }
 
-    public virtual void LoadToParent(IParent window, IWindow win)
+    public virtual void LoadToParent(IParent parent, IWindow win)
     {
         if (Loaded)
             return;
@@ -516,7 +516,7 @@ public class LabelBase : ILabel
         if (Shader == null)
             Shader = Label.DefaultTextShader[win.Context];
 
-        Parent = window;
+        Parent = parent;
         Window = win;
 
         Window.MouseDown += WindowOnMouseDown;

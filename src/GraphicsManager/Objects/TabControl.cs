@@ -10,7 +10,7 @@ namespace GraphicsManager.Objects
     {
         private Texture t;
         private uint pgi;
-        private ControlList Buttonts = new ControlList();
+        private ControlList Buttons = new ControlList();
 
         public Color4 TextColor { get; set; } = new Color4(255, 255, 255, 255);
         public Color4 BorderColor { get; set; } = new Color4(40, 40, 40, 255);
@@ -37,21 +37,21 @@ namespace GraphicsManager.Objects
 
         public void AddPage(string Title, UserControl page)
         {
-            uint tab = (uint)Buttonts.Length;
+            uint tab = (uint)Buttons.Length;
             int bx = 0;
             int bw = 0;
             if (tab != 0)
             {
-                bx = Buttonts[tab - 1].Location.X;
-                bw = Buttonts[tab - 1].Size.X;
+                bx = Buttons[tab - 1].Location.X;
+                bw = Buttons[tab - 1].Size.X;
             }
             var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor, BackgroundColor = BorderColor };
-            Buttonts.Add(btn);
+            Buttons.Add(btn);
             if (tab == PageIndex)
             {
                 btn.BackgroundColor = SelectedColor;
             }
-            btn.Clicked += TmpOnClicked;
+            btn.Clicked += BtnOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
             AddTabHitBox(btn);
             if (Loaded)
@@ -66,21 +66,21 @@ namespace GraphicsManager.Objects
 
         public void AddPage(string Title, FlowLayout page) 
         {
-            uint tab = (uint)Buttonts.Length;
+            uint tab = (uint)Buttons.Length;
             int bx = 0;
             int bw = 0;
             if (tab != 0)
             {
-                bx = Buttonts[tab - 1].Location.X;
-                bw = Buttonts[tab - 1].Size.X;
+                bx = Buttons[tab - 1].Location.X;
+                bw = Buttons[tab - 1].Size.X;
             }
             var btn = new RoundedButton(t, TitleFont) { Location = new Vector2i(bx + bw + (TabSpace * (int)tab) + Border, Border), Text = Title, Tag = tab, FontColor = TextColor, BackgroundColor = BorderColor, Anchor = ObjectAnchor.Left | ObjectAnchor.Top };
-            Buttonts.Add(btn);
+            Buttons.Add(btn);
             if (tab == PageIndex)
             {
                 btn.BackgroundColor = SelectedColor;
             }
-            btn.Clicked += TmpOnClicked;
+            btn.Clicked += BtnOnClicked;
             btn.Size = new Vector2i(btn._label.Size.X + ((TextBorder + 4) * 2), btn._label.Size.Y + ((TextBorder + 4) * 2));
             AddTabHitBox(btn);
             if (Loaded)
@@ -105,7 +105,7 @@ namespace GraphicsManager.Objects
             SubHitBoxes.Add(box);
         }
 
-        private Task TmpOnClicked(IRenderObject arg)
+        private Task BtnOnClicked(IRenderObject arg)
         {
             PageIndex = (uint)arg.Tag;
             return Task.CompletedTask;
@@ -120,9 +120,9 @@ namespace GraphicsManager.Objects
             {
                 BlockDraw = true;
                 base.Visible = value;
-                for (int i = 0; i < Buttonts.Length; i++)
+                for (int i = 0; i < Buttons.Length; i++)
                 {
-                    Buttonts[i].Visible = value;
+                    Buttons[i].Visible = value;
                 }
                 if (value)
                 {
@@ -150,13 +150,13 @@ namespace GraphicsManager.Objects
             {
                 pgi = value;
                 BlockDraw = true;
-                if (Visible && value < Buttonts.Length)
+                if (Visible && value < Buttons.Length)
                 {
-                    for (int i = 0; i < Buttonts.Length; i++)
+                    for (int i = 0; i < Buttons.Length; i++)
                     {
-                        ((RoundedButton)Buttonts[i]).BackgroundColor = BorderColor;
+                        ((RoundedButton)Buttons[i]).BackgroundColor = BorderColor;
                     }
-                    ((RoundedButton)Buttonts[value]).BackgroundColor = SelectedColor;
+                    ((RoundedButton)Buttons[value]).BackgroundColor = SelectedColor;
                     for (int i = 0; i < Controls.Length; i++)
                     {
                         Controls[i].Visible = false;
@@ -203,31 +203,31 @@ namespace GraphicsManager.Objects
             {
                 par.ParentResize();
             }
-            for (int i = 0; i < Buttonts.Length; i++)
+            for (int i = 0; i < Buttons.Length; i++)
             {
-                if (!Buttonts[i].Loaded)
+                if (!Buttons[i].Loaded)
                     continue;
-                t = (Buttonts[i].Anchor & ObjectAnchor.Top) == ObjectAnchor.Top;
-                l = (Buttonts[i].Anchor & ObjectAnchor.Left) == ObjectAnchor.Left;
-                r = (Buttonts[i].Anchor & ObjectAnchor.Right) == ObjectAnchor.Right;
-                b = (Buttonts[i].Anchor & ObjectAnchor.Bottom) == ObjectAnchor.Bottom;
+                t = (Buttons[i].Anchor & ObjectAnchor.Top) == ObjectAnchor.Top;
+                l = (Buttons[i].Anchor & ObjectAnchor.Left) == ObjectAnchor.Left;
+                r = (Buttons[i].Anchor & ObjectAnchor.Right) == ObjectAnchor.Right;
+                b = (Buttons[i].Anchor & ObjectAnchor.Bottom) == ObjectAnchor.Bottom;
                 if (!t && !b)
                 {
-                    Buttonts[i].Anchor |= ObjectAnchor.Top;
+                    Buttons[i].Anchor |= ObjectAnchor.Top;
                     t = true;
                 }
                 if (!l && !r)
                 {
-                    Buttonts[i].Anchor |= ObjectAnchor.Left;
+                    Buttons[i].Anchor |= ObjectAnchor.Left;
                     l = true;
                 }
-                nx = l ? Buttonts[i].Location.X : Size.X - Buttonts[i].Distance.X - Buttonts[i].Size.X;
-                ny = t ? Buttonts[i].Location.Y : Size.Y - Buttonts[i].Distance.Y - Buttonts[i].Size.Y;
-                nh = b ? (Size.Y - Buttonts[i].Distance.Y) - ny : Buttonts[i].Size.Y;
-                nw = r ? (Size.X - Buttonts[i].Distance.X) - nx : Buttonts[i].Size.X;
-                Buttonts[i].Size = new Vector2i(nw, nh);
-                Buttonts[i].Location = new Vector2i(nx, ny);
-                IParent parb = Buttonts[i] as IParent;
+                nx = l ? Buttons[i].Location.X : Size.X - Buttons[i].Distance.X - Buttons[i].Size.X;
+                ny = t ? Buttons[i].Location.Y : Size.Y - Buttons[i].Distance.Y - Buttons[i].Size.Y;
+                nh = b ? (Size.Y - Buttons[i].Distance.Y) - ny : Buttons[i].Size.Y;
+                nw = r ? (Size.X - Buttons[i].Distance.X) - nx : Buttons[i].Size.X;
+                Buttons[i].Size = new Vector2i(nw, nh);
+                Buttons[i].Location = new Vector2i(nx, ny);
+                IParent parb = Buttons[i] as IParent;
                 if (parb != null)
                 {
                     parb.ParentResize();
@@ -245,9 +245,9 @@ namespace GraphicsManager.Objects
             if(!Window.Context.IsCurrent)
                 Window.Context.MakeCurrent();
             base.LoadToParent(Parent, Window);
-            for (int i = 0; i < Buttonts.Length; i++)
+            for (int i = 0; i < Buttons.Length; i++)
             {
-                Buttonts[i].LoadToParent(this, Window);
+                Buttons[i].LoadToParent(this, Window);
             }
             BlockDraw = false;
         }
@@ -262,18 +262,18 @@ namespace GraphicsManager.Objects
                 if (!Controls[PageIndex].Loaded)
                     return;
                 Controls[PageIndex].Draw(LastX, LastY, LastSX, LastSY, LastSW, LastSH);
-                for (int i = 0; i < Buttonts.Length; i++)
+                for (int i = 0; i < Buttons.Length; i++)
                 {
-                    Buttonts[i].Draw(LastX, LastY, LastSX, LastSY, LastSW, LastSH);
+                    Buttons[i].Draw(LastX, LastY, LastSX, LastSY, LastSW, LastSH);
                 }
             }
         }
 
         public override void Clean()
         {
-            for (int i = 0; i < Buttonts.Length; i++)
+            for (int i = 0; i < Buttons.Length; i++)
             {
-                Buttonts[i].Clean();
+                Buttons[i].Clean();
             }
             base.Clean();
         }

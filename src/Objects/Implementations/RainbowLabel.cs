@@ -506,7 +506,7 @@ public class RainbowLabel : ILabel
 
     private static Dictionary<IGLFWGraphicsContext, (int, int, int)> _buffers = new Dictionary<IGLFWGraphicsContext, (int, int, int)>();
 
-    public void LoadToParent(IParent window, IWindow win)
+    public void LoadToParent(IParent parent, IWindow win)
     {
         if (Loaded)
         {
@@ -530,7 +530,7 @@ public class RainbowLabel : ILabel
             Shader = Label.DefaultTextShader[win.Context];
         }
 
-        Parent = window;
+        Parent = parent;
         this.Window = win;
         this.Window.MouseDown += WindowOnMouseDown;
         if (!this.Window.Context.IsCurrent)

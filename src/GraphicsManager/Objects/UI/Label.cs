@@ -48,12 +48,12 @@ public class Label : LabelBase {
         GL.BlendFunc(0, BlendingFactorSrc.SrcAlpha, BlendingFactorDest.OneMinusSrcAlpha);
         Shader.SetMatrixF4("projection", Window.WindowSizeMatrix);
         GL.BindVertexArray(VAO);
-        Matrix4 ct = Matrix4.CreateRotationZ((float)Math.Atan2(DIR.Y, DIR.X));
-        Matrix4 T = Matrix4.CreateTranslation(new Vector3(loc_.X + Parent.IntToWindow(0, false),
+        Matrix4 rot = Matrix4.CreateRotationZ((float)Math.Atan2(DIR.Y, DIR.X));
+        Matrix4 transform = Matrix4.CreateTranslation(new Vector3(loc_.X + Parent.IntToWindow(0, false),
                                                           loc_.Y + this.Font.PixelHeight * Scale + Parent.IntToWindow(0, true), 0));
-        float ds = 0;
-        Matrix4 m = ct * T;
-        GL.UniformMatrix4(0, false, ref m);
+        float cx = 0;
+        Matrix4 finalMatrix = rot * transform;
+        GL.UniformMatrix4(0, false, ref finalMatrix);
         GL.PixelStore(PixelStoreParameter.UnpackAlignment, 1);
         TextureUnit TU = Shader.GetUniformLocation( "u_texture" ) switch {
             0 => TextureUnit.Texture0,
@@ -79,7 +79,7 @@ public class Label : LabelBase {
             if (LineBreak) {
                 lineoffset += LineHeight;
                 lineoffset += Font.ExtraLinePixels;
-                ds = 0;
+                cx = 0;
                 continue;
             }
 
@@ -90,10 +90,10 @@ public class Label : LabelBase {
             Character ch = _characters[Window.Context][Font][c];
             float w = ch.Size.X * Scale,
                   h = ch.Size.Y * Scale,
-                  xp = ds + (ch.Bearing.X * Scale),
+                  xp = cx + (ch.Bearing.X * Scale),
                   yp = (ch.Size.Y - ch.Bearing.Y) * Scale;
             yp += lineoffset;
-            ds += (ch.Advance >> 6) * Scale;
+            cx += (ch.Advance >> 6) * Scale;
             GL.Uniform2(Shader.GetUniformLocation("scale"), w, h);
             GL.Uniform2(Shader.GetUniformLocation("offset"), xp, yp);
             ch.Texture.Use();

@@ -240,7 +240,7 @@ namespace GraphicsManager.Objects.Core
             }  
             if (Window.LastFrameIsResize)
             {
-                ((IParent)Window).TryDraw(0);
+                Window.TryDraw(0);
                 return;
             }
             if (BackgroundColor.A < 0.98 || (!BlendOverride && Shader.CanBlend))
@@ -249,7 +249,7 @@ namespace GraphicsManager.Objects.Core
                 return;
             } 
             int SF = Window.SubFrameCount;
-            Action A = SF == 100 ? () => ((IParent)Window).TryDraw(0) : () =>
+            Action A = SF == 100 ? () => Window.TryDraw(0) : () =>
             {
                 if (Window.LogFrames) Console.WriteLine("Drawing Sub Frame: " + Window.Frame.ToString() + "." + SF.ToString() + " at depth of " + deapth.ToString());
                 

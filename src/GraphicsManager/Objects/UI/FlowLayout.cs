@@ -248,7 +248,7 @@ public class FlowLayout : ParentBase, IFlow {
                         if (!Controls[i].Loaded) {
                             BlockDraw = true;
                             Controls[i].LoadToParent(this, Window);
-                            (this as IFlow)?.ForceScrollUpdate();
+                            ForceScrollUpdate();
                             BlockDraw = false;
                         }
 

@@ -372,12 +372,12 @@ public class FlowLayout : ParentBase, IFlow {
         private set => ss = value;
     }
 
-    private bool scroleip = false;
+    private bool scrollInProgress = false;
 
     private void TOnElapsed(object? sender, ElapsedEventArgs e) {
         try {
-            if (!scroleip && dist != 0) {
-                scroleip = true;
+            if (!scrollInProgress && dist != 0) {
+                scrollInProgress = true;
                 long n = ScrollValue - dist;
                 if (n < 0) {
                     n = 0;
@@ -388,9 +388,9 @@ public class FlowLayout : ParentBase, IFlow {
                 }
 
                 Window.Invoke(() => { ScrollValue = (uint)n; });
-                scroleip = false;
+                scrollInProgress = false;
             } else {
-                scroleip = false;
+                scrollInProgress = false;
                 t.Stop();
             }
         } catch (Exception exception) {

@@ -19,11 +19,11 @@ namespace GraphicsManager.Objects.Core
         /// </summary>
         public bool Loaded { get; protected set; }
 
-        private bool hc;
+        private bool stopNextHover;
         /// <summary>
         /// <see langword="true"/> if you move the mouse too fast it can skipp inside this control. StopNextHover prevents that
         /// </summary>
-        public bool StopNextHover { get => hc; set { hc = value; if (!value && MouseInside && Window != null) if (Window.HoveringControl != this) { mi = false; MouseLeave?.Invoke(this); } } }
+        public bool StopNextHover { get => stopNextHover; set { stopNextHover = value; if (!value && MouseInside && Window != null) if (Window.HoveringControl != this) { mi = false; MouseLeave?.Invoke(this); } } }
 
         private bool mip;
         /// <summary>
